@@ -340,7 +340,7 @@ namespace PeldeVia
                     // runs, so it matches the latest text rather than the text at queue time.
                     Dispatcher.BeginInvoke( DispatcherPriority.Input, (Action<AXSetting.HashtagItem>)( i =>
                      {
-                         if ( TweetUtility.ContainsIgnoreCase( i.Hashtag.Value, textBox.Text ) )
+                         if ( TweetUtility.Common.ContainsIgnoreCase( i.Hashtag.Value, textBox.Text ) )
                          {
                              if ( !searchList.Contains( i ) )
                              {

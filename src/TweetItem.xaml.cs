@@ -742,7 +742,7 @@ namespace PeldeVia
 			// Only groups that are not tied to an account, or that are tied to this item's
 			// account, are considered. Among those, the first group containing the author decides
 			// the colour.
-			AXSetting.UserGroupItem userGroupItem = AXSetting.UserGroup.Values.Where((AXSetting.UserGroupItem g) => !g.AccountID.HasValue || TweetUtility.Compare(this.statusItem.ExAccount, g.AccountID.Value)).FirstOrDefault((AXSetting.UserGroupItem u) => u.Users.ContainsKey(this.statusItem.User.IdName));
+			AXSetting.UserGroupItem userGroupItem = AXSetting.UserGroup.Values.Where((AXSetting.UserGroupItem g) => !g.AccountID.HasValue || TweetUtility.Common.Compare(this.statusItem.ExAccount, g.AccountID.Value)).FirstOrDefault((AXSetting.UserGroupItem u) => u.Users.ContainsKey(this.statusItem.User.IdName));
 			if (userGroupItem != null)
 			{
 				gcolor = userGroupItem.Color.Value;

@@ -105,7 +105,7 @@ namespace PeldeVia {
 					TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
 						// Matches on the account that received the status (ExAccount), not on the
 						// author of the status.
-						return item.ExTimeline == "Home" && TweetUtility.Compare(item.ExAccount, targetUser);
+						return item.ExTimeline == "Home" && TweetUtility.Common.Compare(item.ExAccount, targetUser);
 					}, tl);
 				}
 			}
@@ -135,7 +135,7 @@ namespace PeldeVia {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
 					TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
-						return item.ExTimeline == "Mentions" && TweetUtility.Compare(item.ExAccount, targetUser);
+						return item.ExTimeline == "Mentions" && TweetUtility.Common.Compare(item.ExAccount, targetUser);
 					}, tl);
 				}
 			}
@@ -166,7 +166,7 @@ namespace PeldeVia {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
 					TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
-						return item.ExTimeline == "DirectMessage" && TweetUtility.Compare(item.ExAccount, targetUser);
+						return item.ExTimeline == "DirectMessage" && TweetUtility.Common.Compare(item.ExAccount, targetUser);
 					}, tl);
 				}
 			}
@@ -195,7 +195,7 @@ namespace PeldeVia {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
 					TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
-						return item.ExTimeline == "Favorites" && TweetUtility.Compare(item.ExAccount, targetUser);
+						return item.ExTimeline == "Favorites" && TweetUtility.Common.Compare(item.ExAccount, targetUser);
 					}, tl);
 				}
 			}
@@ -224,7 +224,7 @@ namespace PeldeVia {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
 					TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
-						return item.ExTimeline == "Blocking" && TweetUtility.Compare(item.ExAccount, targetUser);
+						return item.ExTimeline == "Blocking" && TweetUtility.Common.Compare(item.ExAccount, targetUser);
 					}, tl);
 				}
 			}
@@ -260,7 +260,7 @@ namespace PeldeVia {
 				TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
 					// Here the filter matches on the author (User.IdName), unlike the home list,
 					// which matches on the receiving account.
-					return item.ExTimeline == "User" && TweetUtility.Compare(item.User.IdName, targetUser);
+					return item.ExTimeline == "User" && TweetUtility.Common.Compare(item.User.IdName, targetUser);
 				}, tl);
 			}
 		}

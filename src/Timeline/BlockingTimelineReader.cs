@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PeldeVia.Setting;
-using HN = HtmlAgilityPack.HtmlNode;
 using QueryParameter = TweetUtility.HTTP.QueryParameter;
 
 namespace PeldeVia.Timeline

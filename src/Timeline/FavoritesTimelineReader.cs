@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using TweetUtility.HTTP;
-using PeldeVia.UI;
+using static TweetUtility.HTTP;
 
 namespace PeldeVia.Timeline
 {

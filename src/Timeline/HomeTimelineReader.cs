@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
 using TweetUtility;
 using System.Web;
-using TweetUtility.HTTP;
+using static TweetUtility.HTTP;
 
 namespace PeldeVia.Timeline
 {

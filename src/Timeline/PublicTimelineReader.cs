@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PeldeVia.Setting;
-using HN = HtmlAgilityPack.HtmlNode;
 
 namespace PeldeVia.Timeline
 {

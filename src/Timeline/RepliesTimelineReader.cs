@@ -1,8 +1,7 @@
 #region Using
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using TweetUtility.HTTP;
-using PeldeVia.UI;
+using static TweetUtility.HTTP;
 #endregion
 
 namespace PeldeVia.Timeline
