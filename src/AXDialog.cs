@@ -6,7 +6,6 @@ using PeldeVia.Panels;
 using System.Windows.Threading;
 using PeldeVia.UI;
 using TweetUtility;
-using PeldeVia.Properties;
 
 namespace PeldeVia
 {

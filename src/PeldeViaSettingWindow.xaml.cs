@@ -315,7 +315,7 @@ namespace PeldeVia {
 			// Hashtag groups left without a name are collected first and removed afterwards, so
 			// ChangeList is not changed while it is being enumerated.
 			foreach(var changes in AXSetting.HashtagGroup.ChangeList) {
-				if(changes.Change == Change.Item || changes.Change == Change.None) {
+				if(changes.Change == Change.Item || changes.Change == Change.Add) {
 					// 名前が未設定のグループ
 					if(!changes.Value.Name.HasValue) {
 						deleteItems.Add(changes.Value);
@@ -370,7 +370,7 @@ namespace PeldeVia {
 			// User groups whose name was never set are dropped on OK. This mirrors the hashtag
 			// group cleanup in BtnAcceptWindow_Click.
 			foreach(var changes in AXSetting.UserGroup.ChangeList) {
-				if(changes.Change == Change.Item || changes.Change == Change.None) {
+				if(changes.Change == Change.Item || changes.Change == Change.Add) {
 					// 名前が未設定のグループ
 					if(!changes.Value.Name.HasValue) {
 						deleteItems.Add(changes.Value);
@@ -389,7 +389,7 @@ namespace PeldeVia {
 			// edited is still stored under a stale key. It is removed under that key here and
 			// added again under its current UserID below.
 			foreach(var changes in AXSetting.UserList.ChangeList) {
-				if(changes.Change == Change.None ||
+				if(changes.Change == Change.Add ||
 					(changes.Change == Change.Item && changes.Value.UserID.IsChanged)) {
 					canReverts.Add(changes.Value);
 					// A new or edited row that ends with no UserID is removed and not added back,

@@ -104,7 +104,7 @@ namespace PeldeVia
                 {
                     // Deletions are applied to every open column, because the same status can
                     // appear in several columns at once.
-                    if (s.DeleteType == TweetDeleteType.Item)
+                    if (s.DeleteType == TweetDeleteType.Tweet)
                     {
                         foreach (var item in tweetList)
                         {
@@ -402,7 +402,7 @@ namespace PeldeVia
 
             TweetManager.Current.Network += (s, ne) =>
             {
-                if (ne.NetworkStatus == NetworkStatus.Downloading)
+                if (ne.NetworkStatus == NetworkStatus.Start)
                 {
                     var onNetwork = FindResource("OnNetwork") as Storyboard;
                     // GetCurrentProgress is NaN before the storyboard has run and 1 once a cycle
@@ -1432,7 +1432,7 @@ namespace PeldeVia
                 listItem.RequestAccounts.Add(accountID, r);
             }
             AXSetting.TargetCondition condition = new AXSetting.TargetCondition();
-            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.SourceID : AXSetting.ConditionType.AccountID;
+            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.All : AXSetting.ConditionType.UserID;
             condition.Match.Value = AXSetting.MatchType.Full;
             condition.TextValue.Value = accountID;
 
@@ -1469,7 +1469,7 @@ namespace PeldeVia
                 listItem.RequestAccounts.Add(accountID, r);
             }
             AXSetting.TargetCondition condition = new AXSetting.TargetCondition();
-            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.SourceID : AXSetting.ConditionType.AccountID;
+            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.All : AXSetting.ConditionType.UserID;
             condition.Match.Value = AXSetting.MatchType.Full;
             condition.TextValue.Value = accountID;
 
@@ -1505,7 +1505,7 @@ namespace PeldeVia
                 listItem.RequestAccounts.Add(accountID, r);
             }
             AXSetting.TargetCondition condition = new AXSetting.TargetCondition();
-            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.SourceID : AXSetting.ConditionType.AccountID;
+            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.All : AXSetting.ConditionType.UserID;
             condition.Match.Value = AXSetting.MatchType.Full;
             condition.TextValue.Value = accountID;
             listItem.TargetConditions.Add("1", condition);
@@ -1540,7 +1540,7 @@ namespace PeldeVia
                 listItem.RequestAccounts.Add(accountID, r);
             }
             AXSetting.TargetCondition condition = new AXSetting.TargetCondition();
-            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.SourceID : AXSetting.ConditionType.AccountID;
+            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.All : AXSetting.ConditionType.UserID;
             condition.Match.Value = AXSetting.MatchType.Full;
             condition.TextValue.Value = accountID;
 
@@ -1577,7 +1577,7 @@ namespace PeldeVia
                 listItem.RequestAccounts.Add(accountID, r);
             }
             AXSetting.TargetCondition condition = new AXSetting.TargetCondition();
-            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.SourceID : AXSetting.ConditionType.AccountID;
+            condition.Type.Value = string.IsNullOrEmpty(accountID) ? AXSetting.ConditionType.All : AXSetting.ConditionType.UserID;
             condition.Match.Value = AXSetting.MatchType.Full;
             condition.TextValue.Value = accountID;
 

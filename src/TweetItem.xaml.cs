@@ -776,7 +776,7 @@ namespace PeldeVia
 
 		private void SetBackground()
 		{
-			if (AXSetting.Style.TweetItemBackground.Value == AXSetting.BackgroundColor.None)
+			if (AXSetting.Style.TweetItemBackground.Value == AXSetting.ItemBackground.None)
 			{
 				base.Background = null;
 				return;
@@ -2034,6 +2034,12 @@ namespace PeldeVia
 				tweetItemCommand.StatusItem = this.statusItem;
 				tweetItemCommand.Message = this.message;
 				tweetItemCommand.IsFavorited = this.isFavorited;
+				tweetItemCommand.BtnReply.Click += this.BtnReply_Click;
+				tweetItemCommand.BtnReTweet.Click += this.BtnReTweet_Click;
+				tweetItemCommand.BtnUnReTweet.Click += this.BtnUnReTweet_Click;
+				tweetItemCommand.BtnDirect.Click += this.BtnDirect_Click;
+				tweetItemCommand.BtnFavorite.Click += this.BtnFavorite_Click;
+				tweetItemCommand.BtnDelete.Click += this.BtnDelete_Click;
 				this.PopCommand.Child = tweetItemCommand;
 				this.PopCommand.IsOpen = true;
 				e.Handled = true;
@@ -2261,7 +2267,7 @@ namespace PeldeVia
 			// the group's colour changed. Other changes are ignored.
 			foreach (SettingList<string, AXSetting.GroupUserInfo>.Changes current in userGroupItem.Users.ChangeList)
 			{
-				if (current.Change == SettingChanges.Add && current.Key == userID)
+				if (current.Change == Change.Add && current.Key == userID)
 				{
 					this.SetGroupColor();
 					return;

@@ -35,7 +35,7 @@ namespace PeldeVia.Panels
         {
             if (string.IsNullOrEmpty(TxtSearchWord.Text))
             {
-                this.MessageManager.ShowMessage((Window)this.ParentWindow, "MSG51001");
+                MessageManager.ShowMessage((Window)this.ParentWindow, "MSG51001");
                 e.Handled = true;
             }
         }

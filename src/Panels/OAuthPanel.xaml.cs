@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using System.Windows;
-using mshtml;
 
 namespace PeldeVia.Panels {
 
@@ -41,11 +40,11 @@ namespace PeldeVia.Panels {
 			// Only the authorize page is scanned, and the URI has to match this exact text.
 			if (e.Uri.OriginalString == "https://api.twitter.com/oauth/authorize") {
 				Regex reg = new Regex(@"<code>(\d+)</code>", RegexOptions.IgnoreCase);
-				HTMLDocument doc = this.WebMain.Document as HTMLDocument;
+				dynamic doc = this.WebMain.Document;
 
 				// The first digits found inside code tags are taken as the PIN. If none are found,
 				// the box keeps its current text so the user can type the PIN.
-				Match match = reg.Match(doc.body.innerHTML);
+				Match match = reg.Match((string)doc.body.innerHTML);
 				if (match.Success) {
 					this.TxtPinCode.Text = match.Result("${1}");
 				}

@@ -6,11 +6,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
-using ROComponents;
 using TweetUtility;
-using TweetDck.Core;
 
-using PeldeVia.UI.Animation;
 
 namespace PeldeVia.Panels
 {

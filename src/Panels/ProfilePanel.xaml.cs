@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using TweetSharp;
 using PeldeVia.Setting;
 using System.Diagnostics;
 using System.Web.Security;

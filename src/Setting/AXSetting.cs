@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
-using PeldeVia.Api;
 using Microsoft.Win32;
 
 namespace PeldeVia.Setting

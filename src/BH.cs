@@ -1,0 +1,18 @@
+namespace PeldeVia
+{
+    /// <summary>
+    /// 名前と値の組（ComboBoxの項目など）
+    /// </summary>
+    public class BH<TName, TValue>
+    {
+        public BH(TName name, TValue value)
+        {
+            this.Name = name;
+            this.Value = value;
+        }
+
+        public TName Name { get; private set; }
+
+        public TValue Value { get; private set; }
+    }
+}
