@@ -521,7 +521,7 @@ namespace PeldeVia
             {
                 // 画像がある場合はその画像を設定
                 img.Source = new BitmapImage(new Uri(AXSetting.Style.BackgroundImage.Value), new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable));
-                img.Opacity = AXSetting.Style.BackgroundImageOpacity.Value / 100;
+                img.Opacity = AXSetting.Style.BackgroundImageOpacity.Value;
                 img.Visibility = Visibility.Visible;
             }
             else

@@ -2126,7 +2126,7 @@ namespace PeldeVia
 						this.GrdItemBack.Children.Remove(image);
 						this.isShowThumbnail = false;
 					}
-					this.GrdItemBack.ColumnDefinitions[0].Width = new GridLength(0.0);
+					this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(0.0);
 					this.thumbnailInfo.ForEach(delegate(ThumbnailInfo t)
 					{
 						// ThumbnailImage may be null here if its image never finished loading.
@@ -2226,7 +2226,7 @@ namespace PeldeVia
 						Panel.SetZIndex(grid3, 0);
 						this.GrdItemBack.Children.Remove(image4);
 						this.GrdItemBack.Children.Add(grid3);
-						this.GrdItemBack.ColumnDefinitions[0].Width = new GridLength(0.0);
+						this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(0.0);
 						this.thumbnailInfo[0].ThumbnailImage.MouseLeftButtonUp -= this.ImgThumbnail_MouseLeftButtonUp;
 						this.thumbnailInfo[0].ThumbnailImage = image5;
 						this.isShowThumbnail = true;

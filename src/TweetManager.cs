@@ -508,7 +508,7 @@ namespace PeldeVia
                             type = ListType.Home;
                         }
                         //動作タイプに一致したタイムラインを取得し、参照しているタイムラインのタイムラインリストに追加
-                        timelineNameList = timelineReaderList.Values.Where(t => t.TimelineName == type.ToString()).Select(t => t.Name).ToList();
+                        timelineNameList = timelineReaderList.Values.Where(t => t.TimelineType.ToString() == type.ToString()).Select(t => t.Name).ToList();
                     }
 
                     //指定した状態の情報を取得
@@ -1333,6 +1333,12 @@ namespace PeldeVia
             //キャッシュにステータスを追加
             statusItemList.ForEach(statusItem => { AddStatusItemList(statusItem); });
 
+            //新着の通知
+            if (statusItemList.Count > 0 && AXSetting.Notify.DoNotify.Value)
+            {
+                NotifyManager.Current.NotifyTweet(statusItemList);
+            }
+
             //ユーザー情報のキャッシュを更新
             if (statusItemList.Count > 0)
             {
@@ -1522,7 +1528,7 @@ namespace PeldeVia
                                 };
                                 break;
                             case TimelineType.Search:
-                                if (t.SearchType == SearchType.Word)
+                                if (t.SearchType == SearchType.User)
                                 {
                                     timeline = new Timeline.SearchUserTimelineReader()
                                     {
