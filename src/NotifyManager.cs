@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
 
 namespace PeldeVia
 {
@@ -22,11 +26,15 @@ namespace PeldeVia
     }
 
     /// <summary>
-    /// An empty body, so calling it does nothing.
+    /// Shows the statuses in a NotifyWindow on the UI thread; the window closes by itself.
     /// </summary>
     public void NotifyTweet(List<TweetStatusItem> itemList)
     {
-
+      var items = itemList.ToList();
+      Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+      {
+        new NotifyWindow(items).Show();
+      }), DispatcherPriority.Background);
     }
   }
 }

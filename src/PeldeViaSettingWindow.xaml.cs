@@ -98,6 +98,7 @@ namespace PeldeVia {
 			// 一般
 			this.ChkTopmost.IsChecked = AXSetting.General.Topmost.Value;
 			this.ChkWindowPosition.IsChecked = AXSetting.General.SaveWindowPosition.Value;
+			this.ChkNotify.IsChecked = AXSetting.Notify.DoNotify.Value;
 
 			// ツイート/タイムライン
 			this.CmbEnterAction.SelectedValue = AXSetting.Tweet.TweetEnterKey.Value;
@@ -286,6 +287,7 @@ namespace PeldeVia {
 			// 一般
 			AXSetting.General.Topmost.Value = this.ChkTopmost.IsChecked ?? false;
 			AXSetting.General.SaveWindowPosition.Value = this.ChkWindowPosition.IsChecked ?? false;
+			AXSetting.Notify.DoNotify.Value = this.ChkNotify.IsChecked ?? false;
 
 			// スタイル
 			SetAcceptStyle();

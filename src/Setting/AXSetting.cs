@@ -118,6 +118,7 @@ namespace PeldeVia.Setting
             AXSetting.Timeline.Save(xElement);
             AXSetting.General.Save(xElement);
             AXSetting.Group.Save(xElement);
+            AXSetting.Notify.Save(xElement);
             AXSetting.Accounts.Save(xElement);
             AXSetting.List.Save(xElement);
             AXSetting.UserGroup.Save(xElement);
@@ -130,6 +131,7 @@ namespace PeldeVia.Setting
             AXSetting.Tweet.Commit();
             AXSetting.Timeline.Commit();
             AXSetting.Group.Commit();
+            AXSetting.Notify.Commit();
             AXSetting.Accounts.Commit();
             AXSetting.List.Commit();
             AXSetting.UserGroup.Commit();
@@ -163,6 +165,7 @@ namespace PeldeVia.Setting
             AXSetting.Tweet.Load(xElements);
             AXSetting.Timeline.Load(xElements);
             AXSetting.Group.Load(xElements);
+            AXSetting.Notify.Load(xElements);
             AXSetting.Accounts.Load(xElements);
             AXSetting.List.Load(xElements);
             AXSetting.UserGroup.Load(xElements);
