@@ -117,7 +117,15 @@ namespace PeldeVia.Setting
         if (value is SettingBase)
         { (value as SettingBase).SaveElement(child); }
         else
-        { child.Value = TypeDescriptor.GetConverter(valueProperty.PropertyType).ConvertToInvariantString(value); }
+        {
+          try
+          { child.Value = TypeDescriptor.GetConverter(valueProperty.PropertyType).ConvertToInvariantString(value); }
+          catch (Exception)
+          {
+            // 文字列にできない値（名前のないFontFamilyなど）は保存しない
+            continue;
+          }
+        }
         element.Add(child);
       }
     }

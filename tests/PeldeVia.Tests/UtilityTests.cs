@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using TweetUtility;
@@ -75,6 +77,50 @@ namespace PeldeVia.Tests
             var text = "see http://a.b/c and http://d.e";
 
             Assert.Equal(new[] { "see ", "http://a.b/c", " and ", "http://d.e" }, Common.GetMatchStrings(text, regex.Matches(text)));
+        }
+    
+        [Fact]
+        public void ThumbnailUrlOfPictureLinksOnly()
+        {
+            Assert.Equal("http://twitpic.com/show/thumb/abc12", HTTP.GetThumbnailUrl("http://twitpic.com/abc12").AbsoluteUri);
+            Assert.Equal("http://example.com/a/b.PNG", HTTP.GetThumbnailUrl("http://example.com/a/b.PNG").AbsoluteUri);
+            Assert.Null(HTTP.GetThumbnailUrl("http://twitpic.com/photos/user"));
+            Assert.Null(HTTP.GetThumbnailUrl("http://example.com/page"));
+            Assert.Equal("image/jpeg", HTTP.GetContentType("photo.JPG"));
+        }
+
+        [Fact]
+        public void CacheKeepsValuesForTheIntervalAndOwnUsersForGood()
+        {
+            int loads = 0;
+            var cache = new AXCacheList<string, string>() { Interval = 0 };
+
+            cache.Get("a", () => "a" + ++loads, false);
+            Assert.Equal("a2", cache.Get("a", () => "a" + ++loads, false));
+            cache.Get("me", () => "me" + ++loads, true);
+            Assert.Equal("me3", cache.Get("me", () => "me" + ++loads, true));
+            cache.Interval = 60;
+            Assert.Equal("a2", cache.Get("a", () => "a" + ++loads, false));
+            Assert.Null(cache.Get("none", () => null, false));
+        }
+
+        [Fact]
+        public void EveryMessageTheProgramShowsIsDefined()
+        {
+            var src = Path.Combine(AppContext.BaseDirectory, "../../../../../src");
+            var messages = XElement.Load(Path.Combine(src, "Resource/Message.xml")).Elements("Message")
+                .ToDictionary(m => (string)m.Attribute("id"));
+            var used = Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), "ShowMessage\\([^,]+, \"(MSG\\d+)\"").Select(m => m.Groups[1].Value))
+                .Distinct().ToList();
+
+            Assert.Equal(25, used.Count);
+            Assert.All(used, id => Assert.True(messages.ContainsKey(id), id));
+            Assert.All(messages.Values, m =>
+            {
+                Assert.Contains((string)m.Attribute("type"), new[] { "Normal", "Infomation", "Warning", "Question", "Error" });
+                Assert.Contains((string)m.Attribute("button"), new[] { "OK", "OKCancel", "YesNo", "YesNoCancel" });
+            });
         }
     }
 }
