@@ -1420,8 +1420,8 @@ namespace PeldeVia
         private static void CreateListItemHome(string accountID, string name)
         {
             AXSetting.ListItem listItem = new AXSetting.ListItem();
-            // A null or empty account gives the "All" variant. Its single condition matches by
-            // SourceID with a null value instead of by AccountID.
+            // A null or empty account gives the "All" variant. Its single condition is All, with
+            // a null value, instead of UserID.
             listItem.Name.Value = string.IsNullOrEmpty(accountID) ? "HomeAll" : "Home_" + accountID;
             listItem.DiaplayName.Value = name + " Home";
             listItem.ListType.Value = ListType.Home;
