@@ -415,6 +415,7 @@ namespace PeldeVia {
 			// Re-adding happens only after all removals, so a row that takes an ID another edited
 			// row just gave up does not collide with the old key.
 			foreach(var user in recretionUsers) {
+				user.TempUserID = string.Empty;
 				AXSetting.UserList.Add(user.UserID.Value, user);
 			}
 		}
@@ -484,9 +485,11 @@ namespace PeldeVia {
 		/// キャンセルボタンの処理
 		/// </summary>
 		private void BtnCancelWindow_Click(object sender, RoutedEventArgs e) {
+			AXSetting.General.Rollback();
 			AXSetting.Accounts.Rollback();
 			AXSetting.UserList.Rollback();
 			AXSetting.UserGroup.Rollback();
+			AXSetting.HashtagGroup.Rollback();
 			this.dialogResult = false;
 			this.Close();
 		}

@@ -282,7 +282,7 @@ namespace PeldeVia
                                 var matches = Const.hashTagRegex.Matches(block);
                                 if (matches.Count > 0)
                                 {
-                                    var hashtags = Common.GetMatchStrings(block, matches);
+                                    var hashtags = matches.Cast<Match>().Select(m => m.Value.TrimStart('#', '＃')).ToList();
                                     hashtags.ForEach(hashtag => 
                                         {
                                             if (!TweetUtility.Group.ExistHashtag(hashtag))

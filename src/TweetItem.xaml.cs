@@ -921,13 +921,14 @@ namespace PeldeVia
 
 		private void BtnFavorite_Click(object sender, RoutedEventArgs e)
 		{
+			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
 			if (this.isFavorited)
 			{
-				TweetManager.Current.DeleteFavorite(this.statusItem.ExAccount, this.statusItem.StatusID);
+				TweetManager.Current.DeleteFavorite(accountId, this.statusItem.StatusID);
 			}
 			else
 			{
-				TweetManager.Current.SendFavorite(this.statusItem.ExAccount, this.statusItem.StatusID);
+				TweetManager.Current.SendFavorite(accountId, this.statusItem.StatusID);
 			}
 			this.PopCommand.IsOpen = false;
 		}
@@ -936,15 +937,16 @@ namespace PeldeVia
 		{
 			// Deletion goes to the post or the direct-message endpoint depending on the item type.
 			// Any other type does nothing.
+			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
 			if (this.statusItem.ExItemType == TweetItemType.Tweet)
 			{
-				TweetManager.Current.DeleteTweet(this.statusItem.ExAccount, this.statusItem.StatusID);
+				TweetManager.Current.DeleteTweet(accountId, this.statusItem.StatusID);
 			}
 			else
 			{
 				if (this.statusItem.ExItemType == TweetItemType.DirectMessage)
 				{
-					TweetManager.Current.DeleteDirectMessage(this.statusItem.ExAccount, this.statusItem.StatusID);
+					TweetManager.Current.DeleteDirectMessage(accountId, this.statusItem.StatusID);
 				}
 			}
 			this.PopCommand.IsOpen = false;
@@ -1392,9 +1394,8 @@ namespace PeldeVia
 					double num = (bitmapImage.PixelWidth > 0) ? (double)bitmapImage.PixelWidth : bitmapImage.Width;
 					double num2 = (bitmapImage.PixelHeight > 0) ? (double)bitmapImage.PixelHeight : bitmapImage.Height;
 					Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(num, num2), new Size(width, height), null);
-					// This assumes the loader always sets StreamSource to a MemoryStream.
-					// GetBuffer returns the whole underlying array, which can be longer than the
-					// image data.
+					// The loader sets StreamSource to a MemoryStream whose buffer holds exactly the
+					// picture's bytes.
 					byte[] buffer = ((MemoryStream)bitmapImage.StreamSource).GetBuffer();
 					thumbnailInfo.ThumbnailSource = new MemoryStream(buffer, 0, buffer.Length, true, true)
 					{

@@ -276,15 +276,13 @@ namespace PeldeVia {
 			string displayName = listItem.DiaplayName.Value;
 
 			foreach (AXSetting.TargetCondition target in listItem.TargetConditions.Values) {
-				// If no group has this ID, groupItem is null and the filter throws a
-				// NullReferenceException the first time it runs on a Home status.
 				AXSetting.UserGroupItem groupItem = AXSetting.UserGroup.Values.FirstOrDefault(g => g.GroupID.Value == target.TextValue.Value);
 
 				var tl = new List<TweetTimeline>();
 				TweetManager.Current.AddList(name, displayName, delegate(TweetStatusItem item) {
 					// Group lists fetch nothing of their own (the timeline list stays empty). They
 					// only filter statuses that are already on the home timeline.
-					return item.ExTimeline == "Home" && groupItem.Users.ContainsKey(item.User.IdName);
+					return item.ExTimeline == "Home" && groupItem != null && groupItem.Users.ContainsKey(item.User.IdName);
 				}, tl);
 			}
 		}

@@ -1334,9 +1334,10 @@ namespace PeldeVia
             statusItemList.ForEach(statusItem => { AddStatusItemList(statusItem); });
 
             //新着の通知
-            if (statusItemList.Count > 0 && AXSetting.Notify.DoNotify.Value)
+            var notifyList = statusItemList.Where(s => s.ExItemType != TweetItemType.User).ToList();
+            if (notifyList.Count > 0 && AXSetting.Notify.DoNotify.Value)
             {
-                NotifyManager.Current.NotifyTweet(statusItemList);
+                NotifyManager.Current.NotifyTweet(notifyList);
             }
 
             //ユーザー情報のキャッシュを更新

@@ -102,7 +102,7 @@ namespace PeldeVia
             // dispatcher at Input priority, so reloadAction may touch UI elements.
             ThreadPool.QueueUserWorkItem((o) =>
             {
-                ReadTweet(isForceRead ? TimelineReaderBase.ReadType.Force : TimelineReaderBase.ReadType.Normal);
+                ReadTweet(isForceRead ? TimelineReaderBase.ReadType.Force : TimelineReaderBase.ReadType.MinAccess);
 
                 var action = new Action(() =>
                 {
@@ -232,7 +232,7 @@ namespace PeldeVia
                         {
                             // statusID lies below the cache, for example the first scroll when
                             // FirstStatusID is still long.MaxValue. Pages are fetched until one
-                            // holds a post older than statusID or a page comes back empty.
+                            // holds a post older than statusID or a page brings nothing new.
                             var resultList = new List<TweetStatusItem>();
                             t.Value.FirstStatusID = statusID.Value;
                             bool isNext = true;
@@ -244,7 +244,7 @@ namespace PeldeVia
                                     isNext = false;
 
                                 var l = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
-                                if (l.Count > 0)
+                                if (l.Any(s => !resultList.Any(r => r.StatusID == s.StatusID)))
                                 {
                                     resultList.AddRange(l);
                                 }

@@ -38,12 +38,12 @@ namespace TweetUtility
 
         /// <summary>
         /// Adds the tag to the group, keyed by the tag's hash code as TweetItem looks it up;
-        /// false when the group holds it already.
+        /// false when the group holds it already, under any key.
         /// </summary>
         public static bool AddHashtagItem(string hashtag, AXSetting.HashtagGroupItem group)
         {
             int hashtagID = hashtag.GetHashCode();
-            if (group.Hashtags.ContainsKey(hashtagID))
+            if (group.Hashtags.ContainsKey(hashtagID) || group.Hashtags.Values.Any(h => h.Hashtag.Value == hashtag))
             {
                 return false;
             }

@@ -12,8 +12,9 @@ namespace TweetUtility
     public static class StatusItem
     {
         /// <summary>
-        /// Makes one item of every user element, filling the members named by their StatusName
-        /// attributes; a field that is missing or does not convert keeps its default.
+        /// Makes one item of the given user element, or of each of its user children, filling the
+        /// members named by their StatusName attributes; a field that is missing or does not
+        /// convert keeps its default.
         /// </summary>
         public static List<TweetUserDetailItem> ParseUserItem(XElement xml)
         {
@@ -23,7 +24,7 @@ namespace TweetUtility
                 .ToList();
 
             var list = new List<TweetUserDetailItem>();
-            foreach (var user in xml.DescendantsAndSelf("user"))
+            foreach (var user in xml.Name == "user" ? new[] { xml } : xml.Elements("user"))
             {
                 var item = new TweetUserDetailItem();
                 foreach (var p in properties)

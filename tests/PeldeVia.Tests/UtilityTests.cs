@@ -57,7 +57,8 @@ namespace PeldeVia.Tests
         {
             var xml = XElement.Parse("<users><user><id>12</id><name>Alice</name><screen_name>alice</screen_name>"
                 + "<followers_count>7</followers_count><statuses_count>x</statuses_count><location>Tokyo</location></user>"
-                + "<user><id>13</id><screen_name>bob</screen_name></user></users>");
+                + "<user><id>13</id><screen_name>bob</screen_name><status><id>5</id>"
+                + "<retweeted_status><user><id>14</id><screen_name>carol</screen_name></user></retweeted_status></status></user></users>");
 
             var users = StatusItem.ParseUserItem(xml);
 
@@ -68,6 +69,7 @@ namespace PeldeVia.Tests
             Assert.Equal(0, users[0].TweetNum);
             Assert.Equal("Tokyo", users[0].Location);
             Assert.Equal("bob", users[1].IdName);
+            Assert.Equal("carol", StatusItem.ParseUserItem(xml.Descendants("user").Last()).Single().IdName);
         }
 
         [Fact]
