@@ -52,6 +52,16 @@ namespace PeldeVia
 
 		private double anchorTop;
 
+		/// <summary>
+		/// Live batches started and not yet completed.
+		/// </summary>
+		private int readingCount;
+
+		/// <summary>
+		/// True once the column is removed; it then adds nothing.
+		/// </summary>
+		private bool isRemoved;
+
 		public event EventHandler<MoveListEventArgs> MoveList;
 
 		public TweetList()
@@ -192,7 +202,7 @@ namespace PeldeVia
 		public void AddItem(TweetStatusEventArgs e)
 		{
 			TweetStatusItem status = e.StatusItem;
-			if (this.Items.Any(i => i.StatusItem.StatusID == status.StatusID))
+			if (this.isRemoved || this.Items.Any(i => i.StatusItem.StatusID == status.StatusID))
 			{
 				return;
 			}
@@ -237,9 +247,13 @@ namespace PeldeVia
 		public void ReadItemStart()
 		{
 			// The top item in view is remembered, so the view can stay on it while newer items
-			// are inserted above.
-			this.anchorItem = this.GetTopItem();
-			this.anchorTop = (this.anchorItem != null) ? this.GetItemTop(this.anchorItem) : 0.0;
+			// are inserted above and grow; a place already held is kept.
+			this.readingCount++;
+			if (this.anchorItem == null && this.ScvItems.VerticalOffset > 0)
+			{
+				this.anchorItem = this.GetTopItem();
+				this.anchorTop = (this.anchorItem != null) ? this.GetItemTop(this.anchorItem) : 0.0;
+			}
 		}
 
 		/// <summary>
@@ -247,16 +261,11 @@ namespace PeldeVia
 		/// </summary>
 		public void ReadItemCompleted()
 		{
+			this.readingCount--;
 			if (AXSetting.Timeline.IsAutoScroll.Value)
 			{
 				this.ScvItems.AnimateScrollToVerticalOffset(0);
 			}
-			else if (this.anchorItem != null && this.PnlItems.Children.Contains(this.anchorItem) && this.ScvItems.VerticalOffset > 0)
-			{
-				this.UpdateLayout();
-				this.ScvItems.ScrollToVerticalOffset(this.ScvItems.VerticalOffset + this.GetItemTop(this.anchorItem) - this.anchorTop);
-			}
-			this.anchorItem = null;
 			this.SetUnreadCount();
 		}
 
@@ -327,6 +336,7 @@ namespace PeldeVia
 		/// </summary>
 		public void Remove()
 		{
+			this.isRemoved = true;
 			AXSetting.Style.Changed -= new EventHandler<SettingChangedEventArgs>(this.Style_Changed);
 			AXSetting.Timeline.Changed -= new EventHandler<SettingChangedEventArgs>(this.Timeline_Changed);
 			foreach (TweetItem item in this.Items.ToList())
@@ -434,8 +444,33 @@ namespace PeldeVia
 			clicked.IsSelected = true;
 		}
 
+		/// <summary>
+		/// Keeps the remembered item at its place while items come in and grow above it, until no
+		/// batch is coming in and every new item has grown (its LayoutTransform is then removed).
+		/// A scroll of the view itself moves the place.
+		/// </summary>
+		private void KeepAnchor(ScrollChangedEventArgs e)
+		{
+			if ((this.readingCount <= 0 && !this.Items.Any(i => i.LayoutTransform != null)) || !this.PnlItems.Children.Contains(this.anchorItem))
+			{
+				this.anchorItem = null;
+			}
+			else if (e.ExtentHeightChange == 0.0)
+			{
+				this.anchorTop = this.GetItemTop(this.anchorItem);
+			}
+			else if (!AXSetting.Timeline.IsAutoScroll.Value)
+			{
+				this.ScvItems.ScrollToVerticalOffset(this.ScvItems.VerticalOffset + this.GetItemTop(this.anchorItem) - this.anchorTop);
+			}
+		}
+
 		private void ScvItems_ScrollChanged(object sender, ScrollChangedEventArgs e)
 		{
+			if (this.anchorItem != null)
+			{
+				this.KeepAnchor(e);
+			}
 			if (AXSetting.Timeline.BackwardTimeline.Value == AXSetting.BackwardTimelineType.Auto
 				&& e.VerticalChange > 0 && this.ScvItems.VerticalOffset >= this.ScvItems.ScrollableHeight)
 			{
