@@ -173,7 +173,7 @@ namespace PeldeVia
             xAuthUsername = username;
             xAuthPassword = password;
 
-            string response = oAuthWebRequest(Method.GET, ACCESS_TOKEN, string.Empty);
+            string response = oAuthWebRequest(Method.POST, ACCESS_TOKEN, string.Empty);
 
             if (response.Length > 0)
             {

@@ -94,7 +94,7 @@ namespace PeldeVia {
 				}, tl);
 			} else {
 				// 何かしらかのフィルタリングを行っているリストを作る
-				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;
+				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault()?.AccountID.Value;
 				foreach (AXSetting.TargetCondition tc in listItem.TargetConditions.Values) {
 					// Copied into a local inside the loop so each delegate keeps its own target
 					// account and not the last one seen.
@@ -130,7 +130,7 @@ namespace PeldeVia {
 
 			} else {
 				// 何かしらかのフィルタリングを行っているリストを作る
-				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;
+				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault()?.AccountID.Value;
 				foreach (AXSetting.TargetCondition tc in listItem.TargetConditions.Values) {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
@@ -161,7 +161,7 @@ namespace PeldeVia {
 
 			} else {
 				// 何かしらかのフィルタリングを行っているリストを作る
-				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;
+				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault()?.AccountID.Value;
 				foreach (AXSetting.TargetCondition tc in listItem.TargetConditions.Values) {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
@@ -190,7 +190,7 @@ namespace PeldeVia {
 				}, tl);
 
 			} else {
-				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;
+				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault()?.AccountID.Value;
 				foreach (AXSetting.TargetCondition tc in listItem.TargetConditions.Values) {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
@@ -219,7 +219,7 @@ namespace PeldeVia {
 				}, tl);
 
 			} else {
-				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;
+				string defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault()?.AccountID.Value;
 				foreach (AXSetting.TargetCondition tc in listItem.TargetConditions.Values) {
 					string targetUser = tc.TextValue.Value;
 					var tl = new List<TweetTimeline>();
@@ -321,8 +321,8 @@ namespace PeldeVia {
 
 			string name = listItem.Name.Value;
 			string displayName = listItem.DiaplayName.Value;
-			// The account stays null when no request account is set, unlike the other builders,
-			// which throw in that case.
+			// The account stays null when no request account is set, unlike the user list builder,
+			// which throws in that case.
 			string defaultAccount = null;
 			if (listItem.RequestAccounts.Count > 0) {
 				defaultAccount = listItem.RequestAccounts.Values.FirstOrDefault().AccountID.Value;

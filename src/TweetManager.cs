@@ -133,6 +133,10 @@ namespace PeldeVia
         /// ツイートデータを一時格納するリスト（Key：アカウントID  Class<Key：タイムラインID  Value：ツイートデータ>）
         /// </summary>
         private Dictionary<string, Dictionary<string, Dictionary<long, TweetStatusItem>>> statusItemList = new Dictionary<string, Dictionary<string, Dictionary<long, TweetStatusItem>>>();
+        /// <summary>
+        /// ツイートデータ一時格納リストのロック
+        /// </summary>
+        private object statusItemListLock = new object();
 
         /// <summary>
         /// 再更新が有効なタイムラインリスト
@@ -561,10 +565,10 @@ namespace PeldeVia
         /// <param name="replyStatusId">返信先の情報ID</param>
         public void SetTweetMessage(string accountID, string message, long replyStatusId)
         {
-            TweetType tweetType = TweetType.Reply;
+            TweetType tweetType = TweetType.Tweet;
             if (replyStatusId != 0)
             {
-                tweetType = TweetType.UnReTweet;
+                tweetType = TweetType.Reply;
             }
             var eventArgs = new TweetEventArgs()
             {
@@ -1380,11 +1384,14 @@ namespace PeldeVia
         {
             //キャッシュしたデータを取得
             List<TweetStatusItem> tempTweetDataList = new List<TweetStatusItem>();
-            foreach (var accountItem in this.statusItemList)
+            lock (statusItemListLock)
             {
-                foreach (var timeLineItem in accountItem.Value)
+                foreach (var accountItem in this.statusItemList)
                 {
-                    tempTweetDataList.AddRange(timeLineItem.Value.Values);
+                    foreach (var timeLineItem in accountItem.Value)
+                    {
+                        tempTweetDataList.AddRange(timeLineItem.Value.Values);
+                    }
                 }
             }
 
@@ -1427,33 +1434,36 @@ namespace PeldeVia
         /// <param name="statusItem">追加するデータ</param>
         private void AddStatusItemList(TweetStatusItem statusItem)
         {
-            //アカウントに紐づいたリストがなければ追加
-            if (!this.statusItemList.ContainsKey(statusItem.ExAccount))
+            lock (statusItemListLock)
             {
-                this.statusItemList.Add(statusItem.ExAccount, new Dictionary<string, Dictionary<long, TweetStatusItem>>());
-            }
-            var tweetAccountItem = this.statusItemList[statusItem.ExAccount];
-
-            //タイムラインに紐づいたリストがなければ追加
-            if (!tweetAccountItem.ContainsKey(statusItem.ExTimeline))
-            {
-                tweetAccountItem.Add(statusItem.ExTimeline, new Dictionary<long, TweetStatusItem>());
-            }
-            var tweetTimelineItem = tweetAccountItem[statusItem.ExTimeline];
-
-
-            if (!tweetTimelineItem.ContainsKey(statusItem.StatusID))
-            {
-                if (tweetTimelineItem.Count > STATUS_LIST_MAX)
+                //アカウントに紐づいたリストがなければ追加
+                if (!this.statusItemList.ContainsKey(statusItem.ExAccount))
                 {
-                    //一番古いデータ（ではなく、大きいキーID）を削除
-                    long key = tweetTimelineItem.Last().Key;
-                    tweetTimelineItem.Remove(key);
+                    this.statusItemList.Add(statusItem.ExAccount, new Dictionary<string, Dictionary<long, TweetStatusItem>>());
+                }
+                var tweetAccountItem = this.statusItemList[statusItem.ExAccount];
+
+                //タイムラインに紐づいたリストがなければ追加
+                if (!tweetAccountItem.ContainsKey(statusItem.ExTimeline))
+                {
+                    tweetAccountItem.Add(statusItem.ExTimeline, new Dictionary<long, TweetStatusItem>());
+                }
+                var tweetTimelineItem = tweetAccountItem[statusItem.ExTimeline];
+
+
+                if (!tweetTimelineItem.ContainsKey(statusItem.StatusID))
+                {
+                    if (tweetTimelineItem.Count > STATUS_LIST_MAX)
+                    {
+                        //一番古いデータ（一番小さいキーID）を削除
+                        long key = tweetTimelineItem.Keys.Min();
+                        tweetTimelineItem.Remove(key);
+                    }
+
+                    tweetTimelineItem.Add(statusItem.StatusID, statusItem);
                 }
 
-                tweetTimelineItem.Add(statusItem.StatusID, statusItem);
             }
-
         }
 
         /// <summary>
@@ -1462,12 +1472,14 @@ namespace PeldeVia
         /// <param name="timelineName">タイムラインのID</param>
         private void RemoveStatusItemList(string timelineName)
         {
-
-            foreach (var account in statusItemList)
+            lock (statusItemListLock)
             {
-                if (account.Value.ContainsKey(timelineName))
+                foreach (var account in statusItemList)
                 {
-                    account.Value.Remove(timelineName);
+                    if (account.Value.ContainsKey(timelineName))
+                    {
+                        account.Value.Remove(timelineName);
+                    }
                 }
             }
         }

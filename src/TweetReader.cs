@@ -74,8 +74,8 @@ namespace PeldeVia
         /// </summary>
         private readonly object lockObject = new object();
         /// <summary>
-        /// Serializes whole read passes, so a timer tick and a Reload never read at once and never
-        /// update LastStatusID concurrently.
+        /// Serializes whole read passes, so a timer tick, a Reload and a GetTimeline never read at
+        /// once and never update LastStatusID or FirstStatusID concurrently.
         /// </summary>
         private readonly object lockTimerObject = new object();
         
@@ -183,80 +183,93 @@ namespace PeldeVia
         {
             var result = new List<List<TweetStatusItem>>();
 
-            foreach (var t in timelineList)
+            // Held for the whole pass, like a timer read, so the two never move the same reader's
+            // IDs or fetch with it at once.
+            lock (lockTimerObject)
             {
-                if (names.Contains(t.Key) && statusID.HasValue)
+                List<KeyValuePair<string, TimelineReaderBase>> readers;
+                Dictionary<string, StatusItemInfo> infos;
+                lock (lockObject)
                 {
-                    if (direction == TimelineDirection.Forward)
-                    {
-                        t.Value.LastStatusID = statusID.Value;
-                    }
-                    else
-                    {
-                        // The cache already reaches below statusID, so serve from it when it holds
-                        // more than 40 older posts; otherwise fetch one more backward page and
-                        // merge it with the cache.
-                        if (statusItemList[t.Value.Name].FirstStatusID < statusID.Value)
-                        {
-                            var cacheList = statusItemList[t.Value.Name].ItemList.Where(s => s.StatusID < statusID.Value);
-                            int cachcCount = cacheList.Count();
-                            if (cachcCount > 40)
-                            {
-                                result.Add(cacheList.OrderByDescending(k => k.StatusID).Take(40).ToList());
-                            }
-                            else
-                                {
-                                var dataList = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
-                                if (dataList.Count > 0)
-                                {
-                                    statusItemList[t.Value.Name].ItemList.AddRange(dataList);
-                                    statusItemList[t.Value.Name].FirstStatusID = dataList.First().StatusID;                                    
-                                }
+                    readers = timelineList.ToList();
+                    infos = new Dictionary<string, StatusItemInfo>(statusItemList);
+                }
 
-                                dataList.AddRange(cacheList);
-                                result.Add(dataList.OrderByDescending(k => k.StatusID).Take(40).ToList());
-                            }
-                    }
-                        else if (statusItemList[t.Value.Name].FirstStatusID == statusID.Value)
+                foreach (var t in readers)
+                {
+                    if (names.Contains(t.Key) && statusID.HasValue)
+                    {
+                        if (direction == TimelineDirection.Forward)
                         {
-                            t.Value.FirstStatusID = statusID.Value;
-                            var dataList = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
-                            if (dataList.Count > 0)
-                            {
-                                result.Add(dataList);
-                                statusItemList[t.Value.Name].ItemList.AddRange(dataList);
-                                statusItemList[t.Value.Name].FirstStatusID = dataList.First().StatusID;
-                            }
+                            t.Value.LastStatusID = statusID.Value;
                         }
                         else
                         {
-                            // statusID lies below the cache, for example the first scroll when
-                            // FirstStatusID is still long.MaxValue. Pages are fetched until one
-                            // holds a post older than statusID or a page brings nothing new.
-                            var resultList = new List<TweetStatusItem>();
-                            t.Value.FirstStatusID = statusID.Value;
-                            bool isNext = true;
-                            while (isNext)
+                            // The cache already reaches below statusID, so serve from it when it
+                            // holds more than 40 older posts; otherwise fetch one more backward
+                            // page and merge it with the cached posts taken before the fetch.
+                            if (infos[t.Value.Name].FirstStatusID < statusID.Value)
                             {
-                                // The check runs before the fetch, so one more page is always read
-                                // after the stop condition is met.
-                                if (resultList.Any(s => s.StatusID < statusID.Value))
-                                    isNext = false;
-
-                                var l = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
-                                if (l.Any(s => !resultList.Any(r => r.StatusID == s.StatusID)))
+                                var cacheList = infos[t.Value.Name].ItemList.Where(s => s.StatusID < statusID.Value).ToList();
+                                int cachcCount = cacheList.Count();
+                                if (cachcCount > 40)
                                 {
-                                    resultList.AddRange(l);
+                                    result.Add(cacheList.OrderByDescending(k => k.StatusID).Take(40).ToList());
                                 }
                                 else
-                                    isNext = false;
+                                    {
+                                    var dataList = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
+                                    if (dataList.Count > 0)
+                                    {
+                                        infos[t.Value.Name].ItemList.AddRange(dataList);
+                                        infos[t.Value.Name].FirstStatusID = dataList.First().StatusID;                                    
+                                    }
+
+                                    dataList.AddRange(cacheList);
+                                    result.Add(dataList.OrderByDescending(k => k.StatusID).Take(40).ToList());
+                                }
+                        }
+                            else if (infos[t.Value.Name].FirstStatusID == statusID.Value)
+                            {
+                                t.Value.FirstStatusID = statusID.Value;
+                                var dataList = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
+                                if (dataList.Count > 0)
+                                {
+                                    result.Add(dataList);
+                                    infos[t.Value.Name].ItemList.AddRange(dataList);
+                                    infos[t.Value.Name].FirstStatusID = dataList.First().StatusID;
+                                }
                             }
+                            else
+                            {
+                                // statusID lies below the cache, for example the first scroll when
+                                // FirstStatusID is still long.MaxValue. Pages are fetched until one
+                                // holds a post older than statusID or a page brings nothing new.
+                                var resultList = new List<TweetStatusItem>();
+                                t.Value.FirstStatusID = statusID.Value;
+                                bool isNext = true;
+                                while (isNext)
+                                {
+                                    // The check runs before the fetch, so one more page is always
+                                    // read after the stop condition is met.
+                                    if (resultList.Any(s => s.StatusID < statusID.Value))
+                                        isNext = false;
 
-                            result.Add(resultList.OrderByDescending(k => k.StatusID).Take(40).ToList());
+                                    var l = t.Value.GetTweet(TimelineReaderBase.ReadType.Force, TimelineDirection.Backward);
+                                    if (l.Any(s => !resultList.Any(r => r.StatusID == s.StatusID)))
+                                    {
+                                        resultList.AddRange(l);
+                                    }
+                                    else
+                                        isNext = false;
+                                }
 
-                            statusItemList[t.Value.Name].ItemList.AddRange(resultList);
-                            if (resultList.Count > 0)
-                                statusItemList[t.Value.Name].FirstStatusID = resultList.First().StatusID;
+                                result.Add(resultList.OrderByDescending(k => k.StatusID).Take(40).ToList());
+
+                                infos[t.Value.Name].ItemList.AddRange(resultList);
+                                if (resultList.Count > 0)
+                                    infos[t.Value.Name].FirstStatusID = resultList.First().StatusID;
+                            }
                         }
                     }
                 }
@@ -397,9 +410,11 @@ namespace PeldeVia
                 lock (lockTimerObject)
                 {
                     List<TimelineReaderBase> readerList;
+                    Dictionary<string, StatusItemInfo> infos;
                     lock (lockObject)
                     {
                         readerList = timelineList.Values.ToList();
+                        infos = new Dictionary<string, StatusItemInfo>(statusItemList);
                     }
 
                     // Timer ticks read only when at least one reader reports IsInterval; Force and
@@ -421,11 +436,13 @@ namespace PeldeVia
 
                             // Assumes each reader returns posts oldest first, so Last holds the
                             // newest ID.
-                            if(l.Count > 0 && l.Last().StatusID > statusItemList[timeLine.Name].LastStatusID)
-                                statusItemList[timeLine.Name].LastStatusID = l.Last().StatusID;
+                            if(l.Count > 0 && l.Last().StatusID > infos[timeLine.Name].LastStatusID)
+                                infos[timeLine.Name].LastStatusID = l.Last().StatusID;
                         });
 
-                        if (Readed != null && statusItemList.Count > 0)
+                        // Taken once, so a handler removed after the check is still the one called.
+                        var readed = Readed;
+                        if (readed != null && statusItemList.Count > 0)
                         {
                             resultList = (from x in resultList
                                           orderby x.StatusID ascending
@@ -436,7 +453,7 @@ namespace PeldeVia
                             // marshal to the UI themselves.
                             ThreadPool.QueueUserWorkItem(o =>
                             {
-                                Readed(this, new TweetReadEventArgs(resultList));
+                                readed(this, new TweetReadEventArgs(resultList));
                             });
                         }
 

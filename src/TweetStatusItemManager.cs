@@ -36,7 +36,7 @@ namespace PeldeVia
             // Only backward reading yields items. Any other direction returns an empty list.
             if (direction == TimelineDirection.Backward) // 遡り
             {
-                var targetList = statusItemList.Where(i => i.Key < firstStatusID);
+                var targetList = statusItemList.Where(i => i.Key < Timeline.FirstStatusID).ToList();
                 var targetCount = targetList.Count();
 
                 // When too few stored items qualify, the timeline is read at once and the stored

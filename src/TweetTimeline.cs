@@ -35,8 +35,7 @@ namespace PeldeVia
 		}
 
 		/// <summary>
-		/// SearchType is not copied, so a copy keeps its own SearchType, which is the default after
-		/// the single-argument constructor.
+		/// Copies every property of the given timeline description.
 		/// </summary>
 		public void Copy(TweetTimeline timeline)
 		{
@@ -44,6 +43,7 @@ namespace PeldeVia
 			TargetAccountID = timeline.TargetAccountID;
 			Timeline = timeline.Timeline;
 			SearchWord = timeline.SearchWord;
+			SearchType = timeline.SearchType;
 		}
 	}
 }

@@ -192,6 +192,11 @@ namespace PeldeVia.Tests
             var older = manager.Get(40, TimelineDirection.Backward);
 
             Assert.Equal(new[] { "two", "one" }, older.Select(s => s.TweetMessage));
+
+            // Enough stored posts below the reader's place are served from the store, cut to count.
+            manager.AddRange(new[] { read[0], read[1] });
+            reader.FirstStatusID = read[2].StatusID;
+            Assert.Equal(new[] { "two" }, manager.Get(1, TimelineDirection.Backward).Select(s => s.TweetMessage));
         }
     }
 }
