@@ -945,8 +945,8 @@ namespace PeldeVia {
 					if(!group.Hashtags.ContainsKey(hashID)) {
 						break;
 					}
-					//ここはシード値違うから
-					hashID = Math.Abs((hashID.GetHashCode()));
+					//int のハッシュ値は値そのものなので、次の値を試す
+					hashID = Math.Abs((hashID.GetHashCode() + 1));
 				}
 				item.HashtagID.Value = hashID;
 				group.Hashtags.Add(hashID, item);

@@ -455,8 +455,8 @@ namespace PeldeVia
                     // アカウントの設定が変更された場合
                     foreach (var item in changeList)
                     {
-                        // An added account gets four readers here: Home, Mentions, DirectMessage
-                        // and Favorites.
+                        // An added account gets the same five readers as at startup: Home,
+                        // Mentions, DirectMessage, Favorites and Blocking.
                         if (item.Change == Change.Add)
                         {
                             // 追加
@@ -465,6 +465,7 @@ namespace PeldeVia
                             TweetManager.Current.AddTimeline(new MentionsTimelineReader() { Name = newAccount.UserID.Value, UserID = newAccount.UserID.Value, AccessToken = newAccount.AccessToken.Value, TokenSecret = newAccount.TokenSecret.Value });
                             TweetManager.Current.AddTimeline(new DirectMessageTimelineReader() { Name = newAccount.UserID.Value, UserID = newAccount.UserID.Value, AccessToken = newAccount.AccessToken.Value, TokenSecret = newAccount.TokenSecret.Value });
                             TweetManager.Current.AddTimeline(new FavoritesTimelineReader() { Name = newAccount.UserID.Value, UserID = newAccount.UserID.Value, AccessToken = newAccount.AccessToken.Value, TokenSecret = newAccount.TokenSecret.Value });
+                            TweetManager.Current.AddTimeline(new BlockingTimelineReader() { Name = newAccount.UserID.Value, UserID = newAccount.UserID.Value, AccessToken = newAccount.AccessToken.Value, TokenSecret = newAccount.TokenSecret.Value });
                         }
                         else if (item.Change == Change.Remove)
                         {
@@ -476,6 +477,7 @@ namespace PeldeVia
                             TweetManager.Current.RemoveTimeline("Mentions_" + account.UserID.Value);
                             TweetManager.Current.RemoveTimeline("DirectMessage_" + account.UserID.Value);
                             TweetManager.Current.RemoveTimeline("Favorites_" + account.UserID.Value);
+                            TweetManager.Current.RemoveTimeline("Blocking_" + account.UserID.Value);
                         }
                         else if (item.Change == Change.Item)
                         {

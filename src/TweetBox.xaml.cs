@@ -163,9 +163,9 @@ namespace PeldeVia
             this.TweetType = e.Type;
             this.TxtTweet.Text = e.Tweet;
             this.CmbAccount.SelectedValue = e.AccountID;
-            // If the requested account is not in the list, index 1 is selected instead.
+            // If the requested account is not in the list, the first account is selected instead.
             if (this.CmbAccount.SelectedIndex == -1)
-                this.CmbAccount.SelectedIndex = 1;
+                this.CmbAccount.SelectedIndex = 0;
             
             // A request for UnReTweet puts the caret at the start, ahead of the prefilled text.
             if (e.Type == TweetType.UnReTweet)
@@ -661,6 +661,10 @@ namespace PeldeVia
             {
                 this.CmbAccount.Visibility = Visibility.Collapsed;
             }
+            else
+            {
+                this.CmbAccount.Visibility = Visibility.Visible;
+            }
         }
 
         private void CmbAccount_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -730,13 +734,15 @@ namespace PeldeVia
                 // 入力欄に追加する
                 string v = "@" + user.UserID.Value + " ";
                 // The "@name " text goes in at the caret, or becomes the whole text when the box
-                // is empty. The caret is then moved past what was inserted.
+                // is empty. The caret is then moved past what was inserted; it is read first,
+                // because setting Text puts it back at the start.
+                int caretIndex = this.TxtTweet.CaretIndex;
                 if (string.IsNullOrEmpty(this.TxtTweet.Text))
                     this.TxtTweet.Text = v;
                 else
-                    this.TxtTweet.Text = this.TxtTweet.Text.Insert(this.TxtTweet.CaretIndex, v);
+                    this.TxtTweet.Text = this.TxtTweet.Text.Insert(caretIndex, v);
 
-                this.TxtTweet.CaretIndex = this.TxtTweet.CaretIndex + v.Length;
+                this.TxtTweet.CaretIndex = caretIndex + v.Length;
             }
 
             // ポップアップを閉じる
@@ -861,16 +867,28 @@ namespace PeldeVia
             };
 
             // The whole file is read into memory. The length is cast to int.
-            var fileStream = System.IO.File.OpenRead(fileName);
-            this.attachedFile.File = new byte[fileStream.Length];
-            fileStream.Read(this.attachedFile.File, 0, (int)fileStream.Length);
+            using (var fileStream = System.IO.File.OpenRead(fileName))
+            {
+                this.attachedFile.File = new byte[fileStream.Length];
+                fileStream.Read(this.attachedFile.File, 0, (int)fileStream.Length);
+            }
 
             // 前に適用されたものを消しておく
             this.ClearImgAttach();
 
             // 画像を追加する
             var img = new System.Windows.Controls.Image();
-            var img_source = new BitmapImage(new Uri(fileName));
+            BitmapImage img_source;
+            try
+            {
+                img_source = new BitmapImage(new Uri(fileName));
+            }
+            catch (Exception)
+            {
+                // A file that does not decode as a picture is not attached.
+                this.attachedFile = null;
+                return;
+            }
             img.Source = img_source;
 
             // マウスオーバー時の画像を変更する

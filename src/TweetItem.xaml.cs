@@ -2052,9 +2052,9 @@ namespace PeldeVia
 			if (AXSetting.Style.TweetFont.IsChanged)
 			{
 				this.LblTweet.FontFamily = AXSetting.Style.TweetFont.Value;
-				// The document exists only once it has been shown. Its font is updated here only
-				// when the item is selected.
-				if (this.IsSelected)
+				// The document exists only once it has been shown. Once built it takes the new font
+				// too, whether the item is selected or only expanded.
+				if (this.DocTweet.Document != null)
 				{
 					this.DocTweet.Document.FontFamily = AXSetting.Style.TweetFont.Value;
 				}
@@ -2130,8 +2130,11 @@ namespace PeldeVia
 					this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(0.0);
 					this.thumbnailInfo.ForEach(delegate(ThumbnailInfo t)
 					{
-						// ThumbnailImage may be null here if its image never finished loading.
-						t.ThumbnailImage.MouseLeftButtonUp -= this.ImgThumbnail_MouseLeftButtonUp;
+						// ThumbnailImage is null while its image is still loading or failed to load.
+						if (t.ThumbnailImage != null)
+						{
+							t.ThumbnailImage.MouseLeftButtonUp -= this.ImgThumbnail_MouseLeftButtonUp;
+						}
 						t.Clear();
 					});
 					return;

@@ -220,8 +220,8 @@ namespace PeldeVia.Panels
             var newsize = dispSize.Width / ImgPicture.Source.Width;
             // After fitting, the index points at the first step not smaller than the fit ratio, so
             // the next zoom step moves on from near the fitted size. Example: a ratio of 0.45
-            // gives index 4 (0.5).
-            scale = scaleList.Count(s => s < newsize);
+            // gives index 4 (0.5). A ratio above the last step keeps the last index.
+            scale = Math.Min(scaleList.Count(s => s < newsize), scaleList.Count() - 1);
 
             //Animation
             this.scaleAnimation.Move(scaleList[prev] * 100, newsize * 100);

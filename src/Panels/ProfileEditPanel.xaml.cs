@@ -17,8 +17,8 @@ namespace PeldeVia.Panels
     public partial class ProfileEditPanel : AXPanelBase
     {
         /// <summary>
-        /// Set once the background profile fetch completes; OnOK compares the text boxes against it
-        /// and does nothing while it is still null.
+        /// Set when the fetched profile is shown in the text boxes; OnOK compares the text boxes
+        /// against it and does nothing while it is still null.
         /// </summary>
         TweetUserDetailItem userDetailItem = null;
         /// <summary>
@@ -68,12 +68,14 @@ namespace PeldeVia.Panels
             ThreadPool.QueueUserWorkItem(p =>
             {
                 var detail = TweetManager.Current.GetUserProfile(this.AccountID, this.AccountID);
-                // Written on the pool thread before the UI callback is queued, so ShowProfile and
-                // OnOK read the same item.
-                this.userDetailItem = detail;
                 this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        this.ShowProfile(detail);
+                        // Written on the UI thread together with the text boxes, so OnOK never
+                        // compares against values that are not shown yet. A failed fetch leaves
+                        // the fields read-only.
+                        this.userDetailItem = detail;
+                        if (detail != null)
+                            this.ShowProfile(detail);
                     }), DispatcherPriority.Input, null);
             });
 
@@ -237,18 +239,32 @@ namespace PeldeVia.Panels
                      o =>
                      {
                          var bmp = new BitmapImage();
-                         bmp.BeginInit();
-                         bmp.UriSource = new Uri(fileName);
-                         bmp.EndInit();
-                         var size = Images.GetScaleSize(new Size(bmp.PixelWidth, bmp.PixelHeight), new Size(200, 200));
+                         Size size;
+                         try
+                         {
+                             bmp.BeginInit();
+                             bmp.UriSource = new Uri(fileName);
+                             bmp.EndInit();
+                             size = Images.GetScaleSize(new Size(bmp.PixelWidth, bmp.PixelHeight), new Size(200, 200));
 
-                         // These decode sizes are assigned after EndInit, so the preview holds the
-                         // image at its full pixel size.
-                         bmp.DecodePixelWidth = (int)size.Width;
-                         bmp.DecodePixelHeight = (int)size.Height;
-                         // Freezing is required before the bitmap made on this pool thread can be
-                         // used by the UI thread.
-                         bmp.Freeze();
+                             // These decode sizes are assigned after EndInit, so the preview holds
+                             // the image at its full pixel size.
+                             bmp.DecodePixelWidth = (int)size.Width;
+                             bmp.DecodePixelHeight = (int)size.Height;
+                             // Freezing is required before the bitmap made on this pool thread can
+                             // be used by the UI thread.
+                             bmp.Freeze();
+                         }
+                         catch (Exception)
+                         {
+                             // A file that does not decode is not taken; the button comes back
+                             // for another pick.
+                             this.Dispatcher.BeginInvoke(new Action(() =>
+                             {
+                                 this.BtnOpenProfileImage.IsEnabled = true;
+                             }), DispatcherPriority.Input, null);
+                             return;
+                         }
 
                          this.Dispatcher.BeginInvoke(new Action(() =>
                          {

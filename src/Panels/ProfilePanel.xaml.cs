@@ -108,9 +108,10 @@ namespace PeldeVia.Panels
 
                     if (detailItem != null)
                     {
-                        UserItem = detailItem;
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Input, (Action)(() =>
                         {
+                            // Set on the UI thread, after SetProfileBasic has read the list item.
+                            UserItem = detailItem;
                             UpdateUserInfo(detailItem);
                             if (this.IsVisible)
                             {

@@ -38,6 +38,9 @@ namespace PeldeVia.UI
         this.timer.Interval = TimeSpan.FromSeconds(1);
         this.timer.Tick += new EventHandler(this.timer_Tick);
       }
+      // Each press starts with selection off, so only a new long press turns it on again.
+      this.IsSelectionEnabled = false;
+      this.Cursor = Cursors.Arrow;
       this.timer.Start();
       base.OnPreviewMouseLeftButtonDown(e);
     }

@@ -211,7 +211,7 @@ namespace PeldeVia.UI
         double targetVerticalOffset;
         public double TargetVerticalOffset { get { return this.targetVerticalOffset; } }
         /// <summary>
-        /// Clamps to 0 to ExtentHeight, animating only moves longer than 20; shorter ones jump
+        /// Clamps to 0 to ScrollableHeight, animating only moves longer than 20; shorter ones jump
         /// straight there.
         /// </summary>
         public void AnimateScrollToVerticalOffset(double offset)
@@ -219,8 +219,8 @@ namespace PeldeVia.UI
             this.targetVerticalOffset = offset;
             if (this.targetVerticalOffset < 0)
                 this.targetVerticalOffset = 0;
-            if (this.targetVerticalOffset > this.ExtentHeight)
-                this.targetVerticalOffset = ExtentHeight;
+            if (this.targetVerticalOffset > this.ScrollableHeight)
+                this.targetVerticalOffset = this.ScrollableHeight;
             double dif = this.targetVerticalOffset - this.VerticalOffset;
             if (Math.Abs(dif) > 20)
             {
@@ -260,8 +260,8 @@ namespace PeldeVia.UI
             if (this.targetVerticalOffset > this.ExtentHeight)
                 this.targetVerticalOffset = ExtentHeight;
 
-            // The hit point uses the offset as X; if no child is found, nothing scrolls.
-            var ui2 = GetParent(c.InputHitTest(new Point(this.targetVerticalOffset, 0)) as FrameworkElement, c);
+            // The hit point lies at the offset's height; if no child is found, nothing scrolls.
+            var ui2 = GetParent(c.InputHitTest(new Point(0, this.targetVerticalOffset)) as FrameworkElement, c);
             if (ui2 != null)
             {
                 var p = c.TransformToVisual(ui2).Transform(new Point(0, 0));
@@ -353,6 +353,8 @@ namespace PeldeVia.UI
             }
             else if (offset > 0)
             {
+                // Inside the content no overscroll is left showing.
+                this.innerContent.Margin = new Thickness();
                 this.ScrollToVerticalOffset(offset);
             }
             else if (offset <= 0)
