@@ -1209,7 +1209,6 @@ namespace PeldeVia
 
 		private void ParseUserID(Paragraph p, string sitem)
 		{
-			bool flag2 = sitem.EndsWith(" ");
 			string[] items = sitem.Split(new char[]
 			{
 				' '
@@ -1315,10 +1314,9 @@ namespace PeldeVia
 				}
                 p.Inlines.Add(new Run(" "));
 			});
-			if (!flag2)
-			{
-				p.Inlines.Remove(p.Inlines.LastInline);
-			}
+			// Every piece is followed by a space, so the last one is always one too many. A
+			// trailing space in sitem is already kept by the empty last piece.
+			p.Inlines.Remove(p.Inlines.LastInline);
 		}
 
 		/// <summary>
