@@ -376,17 +376,17 @@ namespace PeldeVia
             string normalizedURL;
             string normalizedReqParam;
 
-            string uri2 = AUTH_PROVIDER_URL;
+            string providerUrl = AUTH_PROVIDER_URL;
 
             // The provider type picks the suffix, e.g. XML gives
             // ".../account/verify_credentials.xml".
             switch (providerType)
             {
                 case ProviderType.XML:
-                    uri2 += ".xml";
+                    providerUrl += ".xml";
                     break;
                 case ProviderType.JSON:
-                    uri2 += ".json";
+                    providerUrl += ".json";
                     break;
             }
 
@@ -396,7 +396,7 @@ namespace PeldeVia
             // OAuth Echo: the signature is for a GET on the verification URL, not for this upload,
             // and the receiving service calls that URL with these credentials.
             string sig = GenerateSignature(
-                new Uri(uri2)
+                new Uri(providerUrl)
                 , ConsumerKey
                 , ConsumerSecret
                 , Token
@@ -412,7 +412,7 @@ namespace PeldeVia
 
             // Must be the same string as the URI signed above, or the signature will not match
             // when checked.
-            fileWebRequest.Headers.Add("X-Auth-Service-Provider", uri2);
+            fileWebRequest.Headers.Add("X-Auth-Service-Provider", providerUrl);
 
             string oAuthHeaderFormat = "OAuth realm=\"{0:s}\", oauth_consumer_key=\"{1:s}\", oauth_signature_method=\"HMAC-SHA1\", oauth_token=\"{2:s}\", oauth_timestamp=\"{3:s}\", oauth_nonce=\"{4:s}\", oauth_version=\"1.0\", oauth_signature=\"{5:s}\"";
             // Timestamp and nonce must be the values passed to GenerateSignature. The ":s"

@@ -1025,11 +1025,11 @@ namespace PeldeVia
         private void ClearImgAttach()
         {
             // Only the first element with each name is removed.
-            var clictl1 = this.GrdTweet.Children.OfType<System.Windows.Controls.Image>().FirstOrDefault(i => i.Name == "ImgAttach");
-            if (clictl1 != null) this.GrdTweet.Children.Remove(clictl1);
+            var attachImage = this.GrdTweet.Children.OfType<System.Windows.Controls.Image>().FirstOrDefault(i => i.Name == "ImgAttach");
+            if (attachImage != null) this.GrdTweet.Children.Remove(attachImage);
 
-            var clictl2 = this.GrdTweet.Children.OfType<System.Windows.Controls.Border>().FirstOrDefault(i => i.Name == "BrdImgAttach");
-            if (clictl2 != null) this.GrdTweet.Children.Remove(clictl2);
+            var attachBorder = this.GrdTweet.Children.OfType<System.Windows.Controls.Border>().FirstOrDefault(i => i.Name == "BrdImgAttach");
+            if (attachBorder != null) this.GrdTweet.Children.Remove(attachBorder);
         }
 
         private void attachFileMenu_Click(object sender, RoutedEventArgs e)

@@ -151,18 +151,17 @@ namespace PeldeVia
 			AXSetting.UserList.Changed += new EventHandler<SettingChangedEventArgs>(this.UserList_Changed);
 			(base.LayoutTransform as ScaleTransform).ScaleY = 0.0;
 			this.DocTweet.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(this.DocTweet_MouseLeftButtonUp);
-			// Item widths: Narrow 220, Default 320, Wide 420. Style_Changed uses the same values
-			// and must be kept in step.
+			// Item widths: Narrow 220, Default 320, Wide 420, the same as in Style_Changed.
 			switch (AXSetting.Style.TweetItemWidth.Value)
 			{
 			case AXSetting.ItemWidth.Default:
-				this.Width = 320.0;
+				this.Width = NORMAL_WIDTH;
 				break;
 			case AXSetting.ItemWidth.Narrow:
-				this.Width = 220.0;
+				this.Width = NARROW_WIDTH;
 				break;
 			case AXSetting.ItemWidth.Wide:
-				this.Width = 420.0;
+				this.Width = WIDE_WIDTH;
 				break;
 			}
 			this.SetBackground();
@@ -185,27 +184,27 @@ namespace PeldeVia
 
 		private ContextMenu CreateDocContextMenu(AXFlowDocumentScrollViewer doc)
 		{
-			MenuItem menuItem = new MenuItem
+			MenuItem searchMenuItem = new MenuItem
 			{
 				Header = "Search for Google ",
 				InputGestureText = "Google検索"
 			};
             // The selected text is captured now, when the menu is built. A later change of
             // selection does not change what is searched.
-            menuItem.Tag = doc.Selection.Text;
-			menuItem.Click += new RoutedEventHandler(this.searchWord_Click);
-			MenuItem menuItem2 = new MenuItem
+            searchMenuItem.Tag = doc.Selection.Text;
+			searchMenuItem.Click += new RoutedEventHandler(this.searchWord_Click);
+			MenuItem copyMenuItem = new MenuItem
 			{
 				Header = "Copy",
 				InputGestureText = "コピー"
 			};
-			menuItem2.Command = ApplicationCommands.Copy;
-			MenuItem menuItem3 = new MenuItem
+			copyMenuItem.Command = ApplicationCommands.Copy;
+			MenuItem selectAllMenuItem = new MenuItem
 			{
 				Header = "Select All",
 				InputGestureText = "すべて選択"
 			};
-			menuItem3.Command = ApplicationCommands.SelectAll;
+			selectAllMenuItem.Command = ApplicationCommands.SelectAll;
 			return new ContextMenu
 			{
 				Items = 
@@ -218,9 +217,9 @@ namespace PeldeVia
 						IsHitTestVisible = false,
 						IsTabStop = false
 					},
-					menuItem,
-					menuItem2,
-					menuItem3
+					searchMenuItem,
+					copyMenuItem,
+					selectAllMenuItem
 				}
 			};
 		}
@@ -254,9 +253,6 @@ namespace PeldeVia
 				// half-size overlay in the bottom-right cell shows the user who reposted it.
 				if (item.ReTweetItem != null && item.ReTweetItem.User != null)
 				{
-                    Action<ImageSource> userImageAction = null;
-                    Action<ImageSource> retweetImageAction = null;
-
 					Border userImageBorder = new Border();
 					userImageBorder.BorderBrush = new SolidColorBrush(Color.FromArgb(250, 40, 60, 80));
 					userImageBorder.BorderThickness = new Thickness(1.0);
@@ -275,29 +271,21 @@ namespace PeldeVia
 					userImageBorder.Child = reTweetImage;
 					if (!string.IsNullOrEmpty(item.User.ImageURL))
 					{
-						Uri uri = new Uri(item.User.ImageURL);
-                        if (userImageAction == null)
-                        {
-                            userImageAction = (x) =>
-                            {
-                                reTweetImage.Source = x;
-                            };
-                        }
+						Uri userImageUri = new Uri(item.User.ImageURL);
 						// Each image loads through a callback, so the two icons can arrive in
 						// either order. Each callback sets only its own target image.
-						TweetUtility.Images.GetProfileImage(uri, userImageAction, true, true);
+						TweetUtility.Images.GetProfileImage(userImageUri, delegate(ImageSource x)
+						{
+							reTweetImage.Source = x;
+						}, true, true);
 					}
 					if (!string.IsNullOrEmpty(item.ReTweetItem.User.ImageURL))
 					{
-						Uri uri2 = new Uri(item.ReTweetItem.User.ImageURL);
-                        if (retweetImageAction == null)
-                        {
-                            retweetImageAction = (x) =>
-                            {
-                                this.ImgProfileIcon.Source = x;
-                            };
-                        }
-						TweetUtility.Images.GetProfileImage(uri2, retweetImageAction, true, true);
+						Uri reTweetUserImageUri = new Uri(item.ReTweetItem.User.ImageURL);
+						TweetUtility.Images.GetProfileImage(reTweetUserImageUri, delegate(ImageSource x)
+						{
+							this.ImgProfileIcon.Source = x;
+						}, true, true);
 					}
 					this.GrdIcon.Children.Add(userImageBorder);
 				}
@@ -305,8 +293,8 @@ namespace PeldeVia
 				{
 					// For a normal post, the stored URL is first passed through GetProfileImageURL
 					// before it is loaded.
-					Uri uri3 = new Uri(TweetUtility.Images.GetProfileImageURL(item.User.ImageURL));
-					TweetUtility.Images.GetProfileImage(uri3, delegate(ImageSource x)
+					Uri userImageUri = new Uri(TweetUtility.Images.GetProfileImageURL(item.User.ImageURL));
+					TweetUtility.Images.GetProfileImage(userImageUri, delegate(ImageSource x)
 					{
 						this.ImgProfileIcon.Source = x;
 					}, true, false);
@@ -321,13 +309,7 @@ namespace PeldeVia
 			// The text view is built here and not in the constructor, because the message is only
 			// known at this point.
 			this.ShowDocument(this.showTweet);
-			this.LblTweetName.Content = string.Concat(new string[]
-			{
-				item.User.UserName,
-				" (",
-				item.User.IdName.Replace("_", "__"),
-				")"
-			});
+			this.LblTweetName.Content = item.User.UserName + " (" + item.User.IdName.Replace("_", "__") + ")";
 			this.LblTweetName.ToolTip = "Tweet User:\r\n" + item.User.UserName + " (" + item.User.IdName + ")";
 			// Line breaks are removed from the reposter's name so the header stays on one line.
 			this.LblReTweetID.Content = ((item.ReTweetItem == null || item.ReTweetItem.User == null) ? string.Empty : ("(" + item.ReTweetItem.User.UserName.Replace("\n", string.Empty).Replace("\r", string.Empty) + "),"));
@@ -352,10 +334,10 @@ namespace PeldeVia
 			// user from being added twice.
 			if (AXSetting.Group.AutomaticAppendUser.Value && (!AXSetting.Group.AutomaticAppendUserOnlyHome.Value || !(item.ExAccount == "@Public")) && !AXSetting.UserList.ContainsKey(item.User.IdName))
 			{
-				AXSetting.UserInfo value = new AXSetting.UserInfo();
-				value.UserID.Value = item.User.IdName;
-				value.UserName.Value = item.User.UserName;
-				AXSetting.UserList.Add(item.User.IdName, value);
+				AXSetting.UserInfo userInfo = new AXSetting.UserInfo();
+				userInfo.UserID.Value = item.User.IdName;
+				userInfo.UserName.Value = item.User.UserName;
+				AXSetting.UserList.Add(item.User.IdName, userInfo);
 				AXSetting.SaveFile();
 			}
 		}
@@ -381,11 +363,11 @@ namespace PeldeVia
 			{
 				Storyboard storyboard = new Storyboard();
 				DoubleAnimation doubleAnimation = new DoubleAnimation();
-				doubleAnimation.From = new double?(0.0);
-				doubleAnimation.To = new double?(1.0);
+				doubleAnimation.From = 0.0;
+				doubleAnimation.To = 1.0;
 				doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(600.0));
 				Storyboard.SetTarget(doubleAnimation, this);
-				Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("(FrameworkElement.LayoutTransform).(ScaleTransform.ScaleY)", new object[0]));
+				Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("(FrameworkElement.LayoutTransform).(ScaleTransform.ScaleY)"));
                 storyboard.Completed += (object s, EventArgs e) => { this.LayoutTransform = null; };
 				storyboard.Children.Add(doubleAnimation);
 				storyboard.Begin();
@@ -496,11 +478,11 @@ namespace PeldeVia
 					// The inlines are copied into lists first. Adding an inline to LblTweet
 					// removes it from its paragraph, which would change the collection while it is
 					// being looped over.
-					List<Block> list = flowDocument.Blocks.ToList<Block>();
-					foreach (Paragraph paragraph in list)
+					List<Block> blocks = flowDocument.Blocks.ToList<Block>();
+					foreach (Paragraph paragraph in blocks)
 					{
-						List<Inline> list2 = paragraph.Inlines.ToList<Inline>();
-						foreach (Inline item in list2)
+						List<Inline> inlines = paragraph.Inlines.ToList<Inline>();
+						foreach (Inline item in inlines)
 						{
 							this.LblTweet.Inlines.Add(item);
 						}
@@ -517,9 +499,9 @@ namespace PeldeVia
 				this.DocTweet.Visibility = Visibility.Visible;
 				if (this.DocTweet.Document == null && this.statusItem != null)
 				{
-					FlowDocument flowDocument2 = this.ConvertTweetToFlowDocument(this.statusItem.TweetMessage);
-					flowDocument2.FontSize = 12.0;
-					this.DocTweet.Document = flowDocument2;
+					FlowDocument flowDocument = this.ConvertTweetToFlowDocument(this.statusItem.TweetMessage);
+					flowDocument.FontSize = 12.0;
+					this.DocTweet.Document = flowDocument;
 					return;
 				}
 				break;
@@ -569,16 +551,16 @@ namespace PeldeVia
 					if (this.thumbnailInfo.Count > 0)
 					{
 						Image thumbnailImage = this.thumbnailInfo[0].ThumbnailImage;
-						double num = 64.0;
+						double thumbnailWidth = THUMBNAIL_SIZE_S;
 						if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.Inline)
 						{
-							num = 64.0;
+							thumbnailWidth = THUMBNAIL_SIZE_S;
 						}
 						else
 						{
 							if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.InlineLarge)
 							{
-								num = 96.0;
+								thumbnailWidth = THUMBNAIL_SIZE_L;
 							}
 						}
 						if (thumbnailImage != null)
@@ -587,7 +569,7 @@ namespace PeldeVia
 							// (64, or 96 for InlineLarge) by the item's base height. The second
 							// column is set to that width plus the image's left and right margins,
 							// so the text does not run under the thumbnail.
-							Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(thumbnailImage.Source.Width, thumbnailImage.Source.Height), new Size(num, this.baseMaxHeight), null);
+							Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(thumbnailImage.Source.Width, thumbnailImage.Source.Height), new Size(thumbnailWidth, this.baseMaxHeight), null);
 							thumbnailImage.MaxWidth = scaleSize.Width;
 							thumbnailImage.MaxHeight = scaleSize.Height;
 							this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(scaleSize.Width + thumbnailImage.Margin.Left + thumbnailImage.Margin.Right);
@@ -603,9 +585,9 @@ namespace PeldeVia
 					this.showTweet = TweetItem.ShowTweet.Document;
 					this.ShowDocument(TweetItem.ShowTweet.Document);
 					base.MaxHeight = double.PositiveInfinity;
-					Size profileImageSize2 = TweetItem.GetProfileImageSize();
-					this.ImgProfileIcon.Width = profileImageSize2.Width;
-					this.ImgProfileIcon.Height = profileImageSize2.Height;
+					Size profileImageSize = TweetItem.GetProfileImageSize();
+					this.ImgProfileIcon.Width = profileImageSize.Width;
+					this.ImgProfileIcon.Height = profileImageSize.Height;
 					// This only animates when the item goes from collapsed to expanded. MaxHeight
 					// is briefly unlimited to measure the full height, then reset to the base
 					// height, and then animated up to the measured height.
@@ -613,13 +595,13 @@ namespace PeldeVia
 					{
 						this.DocTweet.InvalidateMeasure();
 						this.DocTweet.UpdateLayout();
-						double actualHeight2 = base.ActualHeight;
+						double actualHeight = base.ActualHeight;
 						base.MaxHeight = this.baseMaxHeight;
 						if (this.expandAnimation == null)
 						{
 							this.expandAnimation = new MoveAnimation<double>(this, FrameworkElement.MaxHeightProperty);
 						}
-						this.expandAnimation.Move((double)base.MaxHeight, actualHeight2);
+						this.expandAnimation.Move(base.MaxHeight, actualHeight);
 					}
 					if (this.thumbnailInfo.Count > 0)
 					{
@@ -638,19 +620,19 @@ namespace PeldeVia
 					this.ShowDocument(TweetItem.ShowTweet.Text);
 					this.LblTweet.MaxHeight = 32.0;
 					this.baseMaxHeight = 60.0;
-					Size profileImageSize3 = TweetItem.GetProfileImageSize();
-					this.ImgProfileIcon.Width = profileImageSize3.Width;
-					this.ImgProfileIcon.Height = profileImageSize3.Height;
+					Size profileImageSize = TweetItem.GetProfileImageSize();
+					this.ImgProfileIcon.Width = profileImageSize.Width;
+					this.ImgProfileIcon.Height = profileImageSize.Height;
 					if (isAnimation)
 					{
 						this.InvalidateMeasure();
 						this.UpdateLayout();
-						double actualHeight3 = base.ActualHeight;
+						double actualHeight = base.ActualHeight;
 						if (this.expandAnimation == null)
 						{
 							this.expandAnimation = new MoveAnimation<double>(this, FrameworkElement.MaxHeightProperty);
 						}
-						this.expandAnimation.Move(actualHeight3, 60.0);
+						this.expandAnimation.Move(actualHeight, 60.0);
 					}
 					else
 					{
@@ -658,23 +640,23 @@ namespace PeldeVia
 					}
 					if (this.thumbnailInfo.Count > 0 && this.thumbnailInfo[0].ThumbnailImage != null)
 					{
-						Image thumbnailImage2 = this.thumbnailInfo[0].ThumbnailImage;
-						double num2 = 64.0;
+						Image thumbnailImage = this.thumbnailInfo[0].ThumbnailImage;
+						double thumbnailWidth = THUMBNAIL_SIZE_S;
 						if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.Inline)
 						{
-							num2 = 64.0;
+							thumbnailWidth = THUMBNAIL_SIZE_S;
 						}
 						else
 						{
 							if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.InlineLarge)
 							{
-								num2 = 96.0;
+								thumbnailWidth = THUMBNAIL_SIZE_L;
 							}
 						}
-						Size scaleSize2 = TweetUtility.Images.GetScaleSize(new Size(thumbnailImage2.Source.Width, thumbnailImage2.Source.Height), new Size(num2, this.baseMaxHeight), null);
-						thumbnailImage2.MaxWidth = scaleSize2.Width;
-						thumbnailImage2.MaxHeight = scaleSize2.Height;
-						this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(scaleSize2.Width + thumbnailImage2.Margin.Left + thumbnailImage2.Margin.Right);
+						Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(thumbnailImage.Source.Width, thumbnailImage.Source.Height), new Size(thumbnailWidth, this.baseMaxHeight), null);
+						thumbnailImage.MaxWidth = scaleSize.Width;
+						thumbnailImage.MaxHeight = scaleSize.Height;
+						this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(scaleSize.Width + thumbnailImage.Margin.Left + thumbnailImage.Margin.Right);
 					}
 					this.isExpanded = false;
 					return;
@@ -841,51 +823,51 @@ namespace PeldeVia
                 {
                     tweetItem.RctReadedBar.Visibility = Visibility.Visible;
                     tweetItem.RctReadedMark.Visibility = Visibility.Visible;
-                    Storyboard storyboard = new Storyboard();
-                    DoubleAnimation element = new DoubleAnimation
+                    Storyboard showStoryboard = new Storyboard();
+                    DoubleAnimation showBarAnimation = new DoubleAnimation
                     {
-                        From = new double?(0.0),
-                        To = new double?(12.0),
+                        From = 0.0,
+                        To = 12.0,
                         Duration = new Duration(TimeSpan.FromMilliseconds(500.0))
                     };
-                    Storyboard.SetTargetProperty(element, new PropertyPath(FrameworkElement.WidthProperty));
-                    Storyboard.SetTarget(element, tweetItem.RctReadedBar);
-                    DoubleAnimation element2 = new DoubleAnimation
+                    Storyboard.SetTargetProperty(showBarAnimation, new PropertyPath(FrameworkElement.WidthProperty));
+                    Storyboard.SetTarget(showBarAnimation, tweetItem.RctReadedBar);
+                    DoubleAnimation showMarkAnimation = new DoubleAnimation
                     {
-                        From = new double?(0.0),
-                        To = new double?(24.0),
+                        From = 0.0,
+                        To = 24.0,
                         Duration = new Duration(TimeSpan.FromMilliseconds(500.0))
                     };
-                    Storyboard.SetTargetProperty(element2, new PropertyPath(FrameworkElement.HeightProperty));
-                    Storyboard.SetTarget(element2, tweetItem.RctReadedMark);
-                    storyboard.Children.Add(element);
-                    storyboard.Children.Add(element2);
-                    storyboard.Begin();
+                    Storyboard.SetTargetProperty(showMarkAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+                    Storyboard.SetTarget(showMarkAnimation, tweetItem.RctReadedMark);
+                    showStoryboard.Children.Add(showBarAnimation);
+                    showStoryboard.Children.Add(showMarkAnimation);
+                    showStoryboard.Begin();
                     return;
                 }
-                Storyboard storyboard2 = new Storyboard();
-                storyboard2.Completed += delegate(object ss, EventArgs se)
+                Storyboard hideStoryboard = new Storyboard();
+                hideStoryboard.Completed += delegate(object ss, EventArgs se)
                 {
                     tweetItem.RctReadedBar.Visibility = Visibility.Hidden;
                     tweetItem.RctReadedMark.Visibility = Visibility.Hidden;
                 };
-                DoubleAnimation element3 = new DoubleAnimation
+                DoubleAnimation hideBarAnimation = new DoubleAnimation
                 {
-                    To = new double?(0.0),
+                    To = 0.0,
                     Duration = new Duration(TimeSpan.FromMilliseconds(500.0))
                 };
-                Storyboard.SetTargetProperty(element3, new PropertyPath(FrameworkElement.WidthProperty));
-                Storyboard.SetTarget(element3, tweetItem.RctReadedBar);
-                DoubleAnimation element4 = new DoubleAnimation
+                Storyboard.SetTargetProperty(hideBarAnimation, new PropertyPath(FrameworkElement.WidthProperty));
+                Storyboard.SetTarget(hideBarAnimation, tweetItem.RctReadedBar);
+                DoubleAnimation hideMarkAnimation = new DoubleAnimation
                 {
-                    To = new double?(0.0),
+                    To = 0.0,
                     Duration = new Duration(TimeSpan.FromMilliseconds(500.0))
                 };
-                Storyboard.SetTargetProperty(element4, new PropertyPath(FrameworkElement.HeightProperty));
-                Storyboard.SetTarget(element4, tweetItem.RctReadedMark);
-                storyboard2.Children.Add(element3);
-                storyboard2.Children.Add(element4);
-                storyboard2.Begin();
+                Storyboard.SetTargetProperty(hideMarkAnimation, new PropertyPath(FrameworkElement.HeightProperty));
+                Storyboard.SetTarget(hideMarkAnimation, tweetItem.RctReadedMark);
+                hideStoryboard.Children.Add(hideBarAnimation);
+                hideStoryboard.Children.Add(hideMarkAnimation);
+                hideStoryboard.Begin();
             }
 		}
 
@@ -972,15 +954,15 @@ namespace PeldeVia
 					{
 						if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.Inline)
 						{
-							thumbnailImage.MaxHeight = 64.0;
-							thumbnailImage.MaxWidth = 64.0;
+							thumbnailImage.MaxHeight = THUMBNAIL_SIZE_S;
+							thumbnailImage.MaxWidth = THUMBNAIL_SIZE_S;
 						}
 						else
 						{
 							if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.InlineLarge)
 							{
-								thumbnailImage.MaxHeight = 96.0;
-								thumbnailImage.MaxWidth = 96.0;
+								thumbnailImage.MaxHeight = THUMBNAIL_SIZE_L;
+								thumbnailImage.MaxWidth = THUMBNAIL_SIZE_L;
 							}
 						}
 					}
@@ -1025,14 +1007,12 @@ namespace PeldeVia
 			message = message.Replace("\r\n", "\n");
 			if (message.Contains("\n"))
 			{
-				string[] array = message.Split(new char[]{
+				string[] lines = message.Split(new char[]{
 					'\n'
 				});
-				string[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				foreach (string line in lines)
 				{
-					string sitem = array2[i];
-					this.SetLineMessage(flowDocument, sitem);
+					this.SetLineMessage(flowDocument, line);
 				}
 			}
 			else
@@ -1050,13 +1030,12 @@ namespace PeldeVia
 			paragraph.Padding = new Thickness(0.0);
 			paragraph.Margin = new Thickness(0.0);
 			paragraph.LineHeight = 13.0;
-			string sitem = message;
-			MatchCollection matchCollection = TweetItem.urlRegex.Matches(sitem);
-			if (matchCollection.Count > 0)
+			MatchCollection urlMatches = TweetItem.urlRegex.Matches(message);
+			if (urlMatches.Count > 0)
 			{
-				List<string> matchStrings = TweetUtility.Common.GetMatchStrings(sitem, matchCollection);
+				List<string> urlStrings = TweetUtility.Common.GetMatchStrings(message, urlMatches);
 				
-				foreach (string text in matchStrings)
+				foreach (string text in urlStrings)
 				{
 					if (text.Length != 0)
 					{
@@ -1087,7 +1066,6 @@ namespace PeldeVia
 								ThreadPool.QueueUserWorkItem(delegate(object o)
 								{
 									Uri url = new Uri(o as string);
-									Hyperlink hlink2 = hlink;
 									if (this.isRemoved)
 									{
 										return;
@@ -1096,7 +1074,7 @@ namespace PeldeVia
 									Uri thumbnailUrl = TweetUtility.HTTP.GetThumbnailUrl(httpLocation);
 									this.Dispatcher.BeginInvoke(new Action(delegate
 									{
-										this.UpdateUrlLink(hlink2, url, httpLocation, thumbnailUrl);
+										this.UpdateUrlLink(hlink, url, httpLocation, thumbnailUrl);
 									}), DispatcherPriority.Background, null);
 									Thread.Sleep(0);
 									if (this.isRemoved)
@@ -1115,7 +1093,7 @@ namespace PeldeVia
 											thumbnailUrl = TweetUtility.HTTP.GetThumbnailUrl(httpFullLocation);
 											this.Dispatcher.BeginInvoke(new Action(delegate
 											{
-												this.UpdateUrlLink(hlink2, url, httpFullLocation, thumbnailUrl);
+												this.UpdateUrlLink(hlink, url, httpFullLocation, thumbnailUrl);
 											}), DispatcherPriority.Background, null);
 										}
 									}
@@ -1136,7 +1114,7 @@ namespace PeldeVia
 			}
 			else
 			{
-				this.ParseUserID(paragraph, sitem);
+				this.ParseUserID(paragraph, message);
 			}
 			doc.Blocks.Add(paragraph);
 		}
@@ -1207,9 +1185,9 @@ namespace PeldeVia
 			this.urlCache.Add(uri.OriginalString, location);
 		}
 
-		private void ParseUserID(Paragraph p, string sitem)
+		private void ParseUserID(Paragraph p, string line)
 		{
-			string[] items = sitem.Split(new char[]
+			string[] items = line.Split(new char[]
 			{
 				' '
 			});
@@ -1227,7 +1205,7 @@ namespace PeldeVia
 						{
 							if (text.StartsWith("@"))
 							{
-								string text2 = text.TrimStart(new char[]
+								string userID = text.TrimStart(new char[]
 								{
 									'@'
 								});
@@ -1235,17 +1213,17 @@ namespace PeldeVia
 								hyperlink.Style = (FindResource("TweetUserLink") as Style);
 								hyperlink.Inlines.Add(new Run(text));
 								hyperlink.Click += user_Click;
-								hyperlink.Tag = text2;
+								hyperlink.Tag = userID;
 								hyperlink.ToolTip = "User:\r\n" + text;
 								p.Inlines.Add(hyperlink);
 								// With the in-message option also on, users mentioned in the
 								// message are added to the user list as well. Only the ID is set,
 								// because the name is unknown.
-								if (AXSetting.Group.AutomaticAppendUser.Value && AXSetting.Group.AutomaticAppendUserInMessage.Value && (!AXSetting.Group.AutomaticAppendUserOnlyHome.Value || !(this.statusItem.ExAccount == "@Public")) && !AXSetting.UserList.ContainsKey(text2))
+								if (AXSetting.Group.AutomaticAppendUser.Value && AXSetting.Group.AutomaticAppendUserInMessage.Value && (!AXSetting.Group.AutomaticAppendUserOnlyHome.Value || !(this.statusItem.ExAccount == "@Public")) && !AXSetting.UserList.ContainsKey(userID))
 								{
 									AXSetting.UserInfo userInfo = new AXSetting.UserInfo();
-									userInfo.UserID.Value = text2;
-									AXSetting.UserList.Add(text2, userInfo);
+									userInfo.UserID.Value = userID;
+									AXSetting.UserList.Add(userID, userInfo);
 									AXSetting.SaveFile();
 								}
 							}
@@ -1266,20 +1244,20 @@ namespace PeldeVia
 					if (hashMatches.Count > 0)
 					{
 						List<string> hashStrings = TweetUtility.Common.GetMatchStrings(s, hashMatches);
-						foreach (string text3 in hashStrings)
+						foreach (string text in hashStrings)
 						{
-							if ((text3.StartsWith("#") || text3.StartsWith("＃")) && !TweetItem.hashTagRejectRegex.IsMatch(text3))
+							if ((text.StartsWith("#") || text.StartsWith("＃")) && !TweetItem.hashTagRejectRegex.IsMatch(text))
 							{
 								// The tag value drops only the first character. For "##tag" the
 								// value is "#tag".
-								string text4 = text3.Substring(1);
-								Hyperlink hyperlink2 = new Hyperlink();
-								hyperlink2.Style = (FindResource("TweetHashTagLink") as Style);
-								hyperlink2.Inlines.Add(new Run(text3));
-								hyperlink2.Click += hash_Click;
-								hyperlink2.Tag = text4;
-								hyperlink2.ToolTip = text3;
-								p.Inlines.Add(hyperlink2);
+								string hashtag = text.Substring(1);
+								Hyperlink hyperlink = new Hyperlink();
+								hyperlink.Style = (FindResource("TweetHashTagLink") as Style);
+								hyperlink.Inlines.Add(new Run(text));
+								hyperlink.Click += hash_Click;
+								hyperlink.Tag = hashtag;
+								hyperlink.ToolTip = text;
+								p.Inlines.Add(hyperlink);
 								// New tags are added to the hashtag group named "Auto", which is
 								// created if it does not exist. The settings are saved only when
 								// the tag was not already stored.
@@ -1290,16 +1268,16 @@ namespace PeldeVia
 									{
 										hashtagGroupItem = TweetUtility.Group.CreateHashtagGroup("Auto");
 									}
-									if (!TweetUtility.Group.ExistHashtag(text4))
+									if (!TweetUtility.Group.ExistHashtag(hashtag))
 									{
-										TweetUtility.Group.AddHashtagItem(text4, hashtagGroupItem);
+										TweetUtility.Group.AddHashtagItem(hashtag, hashtagGroupItem);
 										AXSetting.SaveFile();
 									}
 								}
 							}
 							else
 							{
-								p.Inlines.Add(new Run(text3));
+								p.Inlines.Add(new Run(text));
 							}
 						}
 					}
@@ -1315,7 +1293,7 @@ namespace PeldeVia
                 p.Inlines.Add(new Run(" "));
 			});
 			// Every piece is followed by a space, so the last one is always one too many. A
-			// trailing space in sitem is already kept by the empty last piece.
+			// trailing space in line is already kept by the empty last piece.
 			p.Inlines.Remove(p.Inlines.LastInline);
 		}
 
@@ -1356,13 +1334,13 @@ namespace PeldeVia
 			this.isShowThumbnail = true;
 		}
 
-		private void SetThumbnail(ThumbnailInfo thumbnailUri)
+		private void SetThumbnail(ThumbnailInfo thumbnailInfo)
 		{
 			if (AXSetting.Style.TweetItemThumbnail.Value != AXSetting.ShowThumbnail.None)
 			{
 				bool isBlockingMode = false;
 				bool isReload = false;
-				Uri uri = thumbnailUri.ThumbnailUrl.Current;
+				Uri uri = thumbnailInfo.ThumbnailUrl.Current;
 				// The image loads asynchronously. The callback creates the thumbnail and its large
 				// tooltip, and keeps a copy of the downloaded bytes in ThumbnailSource for saving
 				// and viewing later.
@@ -1372,7 +1350,6 @@ namespace PeldeVia
 					{
 						return;
 					}
-					ThumbnailInfo thumbnailInfo = thumbnailUri;
 					BitmapImage bitmapImage = s as BitmapImage;
 					double height = 240.0;
 					double width = 240.0;
@@ -1389,9 +1366,9 @@ namespace PeldeVia
 						break;
 					}
 					// Pixel size is used when it is known; otherwise the image's DIP size is used.
-					double num = (bitmapImage.PixelWidth > 0) ? (double)bitmapImage.PixelWidth : bitmapImage.Width;
-					double num2 = (bitmapImage.PixelHeight > 0) ? (double)bitmapImage.PixelHeight : bitmapImage.Height;
-					Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(num, num2), new Size(width, height), null);
+					double pixelWidth = (bitmapImage.PixelWidth > 0) ? bitmapImage.PixelWidth : bitmapImage.Width;
+					double pixelHeight = (bitmapImage.PixelHeight > 0) ? bitmapImage.PixelHeight : bitmapImage.Height;
+					Size toolTipSize = TweetUtility.Images.GetScaleSize(new Size(pixelWidth, pixelHeight), new Size(width, height), null);
 					// The loader sets StreamSource to a MemoryStream whose buffer holds exactly the
 					// picture's bytes.
 					byte[] buffer = ((MemoryStream)bitmapImage.StreamSource).GetBuffer();
@@ -1399,18 +1376,18 @@ namespace PeldeVia
 					{
 						Position = 0L
 					};
-					thumbnailInfo.OriginalSize = new Size(num, num2);
-					BitmapImage bitmapImage2 = new BitmapImage();
-					bitmapImage2.BeginInit();
-					bitmapImage2.StreamSource = new MemoryStream(((MemoryStream)bitmapImage.StreamSource).GetBuffer());
+					thumbnailInfo.OriginalSize = new Size(pixelWidth, pixelHeight);
+					BitmapImage thumbnailBitmap = new BitmapImage();
+					thumbnailBitmap.BeginInit();
+					thumbnailBitmap.StreamSource = new MemoryStream(((MemoryStream)bitmapImage.StreamSource).GetBuffer());
 					// The decoded image is limited to fit within 480×480. This is the largest
 					// tooltip size, so the same bitmap serves both the inline thumbnail and its
 					// tooltip.
-					Size scaleSize2 = TweetUtility.Images.GetScaleSize(new Size(num, num2), new Size(480.0, 480.0), null);
-					bitmapImage2.DecodePixelHeight = (int)scaleSize2.Height;
-					bitmapImage2.DecodePixelWidth = (int)scaleSize2.Width;
-					bitmapImage2.EndInit();
-					bitmapImage2.Freeze();
+					Size decodeSize = TweetUtility.Images.GetScaleSize(new Size(pixelWidth, pixelHeight), new Size(480.0, 480.0), null);
+					thumbnailBitmap.DecodePixelHeight = (int)decodeSize.Height;
+					thumbnailBitmap.DecodePixelWidth = (int)decodeSize.Width;
+					thumbnailBitmap.EndInit();
+					thumbnailBitmap.Freeze();
 					Image image = new Image();
 					// ChangeThumbnail finds this image by this name and the container grid by
 					// "GrdThumbnail". Both names must stay in step with it.
@@ -1418,12 +1395,12 @@ namespace PeldeVia
 					image.ToolTip = new Image
 					{
 						Opacity = 0.8,
-						Width = scaleSize.Width,
-						Height = scaleSize.Height,
-						Source = bitmapImage2
+						Width = toolTipSize.Width,
+						Height = toolTipSize.Height,
+						Source = thumbnailBitmap
 					};
 					ToolTipService.SetShowDuration(image, 200000);
-					image.Source = bitmapImage2;
+					image.Source = thumbnailBitmap;
 					image.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
 					image.MouseLeftButtonUp += this.ImgThumbnail_MouseLeftButtonUp;
 					image.Cursor = Cursors.Hand;
@@ -1468,22 +1445,22 @@ namespace PeldeVia
 			{
 				thumb.VerticalAlignment = VerticalAlignment.Center;
 				thumb.HorizontalAlignment = HorizontalAlignment.Right;
-				double num = 64.0;
-				double num2 = 64.0;
+				double maxWidth = THUMBNAIL_SIZE_S;
+				double maxHeight = THUMBNAIL_SIZE_S;
 				if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.Inline)
 				{
-					num = 64.0;
-					num2 = ((base.MaxHeight == double.PositiveInfinity) ? 64.0 : base.MaxHeight);
+					maxWidth = THUMBNAIL_SIZE_S;
+					maxHeight = ((base.MaxHeight == double.PositiveInfinity) ? THUMBNAIL_SIZE_S : base.MaxHeight);
 				}
 				else
 				{
 					if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.InlineLarge)
 					{
-						num = 96.0;
-						num2 = ((base.MaxHeight == double.PositiveInfinity) ? 96.0 : base.MaxHeight);
+						maxWidth = THUMBNAIL_SIZE_L;
+						maxHeight = ((base.MaxHeight == double.PositiveInfinity) ? THUMBNAIL_SIZE_L : base.MaxHeight);
 					}
 				}
-				Size scaleSize = TweetUtility.Images.GetScaleSize(originalSize, new Size(num, num2), null);
+				Size scaleSize = TweetUtility.Images.GetScaleSize(originalSize, new Size(maxWidth, maxHeight), null);
 				thumb.MaxWidth = scaleSize.Width;
 				thumb.MaxHeight = scaleSize.Height;
 				Grid.SetColumn(thumb, 1);
@@ -1495,56 +1472,55 @@ namespace PeldeVia
 		private void hash_Click(object sender, RoutedEventArgs e)
 		{
 			Hyperlink hyperlink = sender as Hyperlink;
-			string text = hyperlink.Tag as string;
+			string hashtag = hyperlink.Tag as string;
 			// The tag value is put on the context menu, because the menu item handlers read it
 			// through their Parent chain.
-			hyperlink.ContextMenu = this.CreateHashContextMenu(text);
-			hyperlink.ContextMenu.Tag = text;
+			hyperlink.ContextMenu = this.CreateHashContextMenu(hashtag);
+			hyperlink.ContextMenu.Tag = hashtag;
 			hyperlink.ContextMenu.IsOpen = true;
 			e.Handled = true;
 		}
 
 		private ContextMenu CreateHashContextMenu(string hashTag)
 		{
-			MenuItem menuItem = new MenuItem
+			MenuItem searchMenuItem = new MenuItem
 			{
 				Header = "Search",
 				InputGestureText = "検索する",
 				Icon = TweetUtility.UI.GetIcon("IcoSearch")
 			};
-			menuItem.Click += new RoutedEventHandler(this.searchTimeline_Click);
-			MenuItem menuItem2 = new MenuItem
+			searchMenuItem.Click += new RoutedEventHandler(this.searchTimeline_Click);
+			MenuItem tweetMenuItem = new MenuItem
 			{
 				Header = "Tweet",
 				InputGestureText = "つぶやく"
 			};
-			menuItem2.Click += new RoutedEventHandler(this.tweetMenu_Click);
-			MenuItem menuItem3 = null;
-			menuItem3 = new MenuItem
+			tweetMenuItem.Click += new RoutedEventHandler(this.tweetMenu_Click);
+			MenuItem addGroupMenuItem = new MenuItem
 			{
 				Header = "Add Group",
 				InputGestureText = "グループに追加"
 			};
-			MenuItem menuItem4 = new MenuItem
+			MenuItem newGroupMenuItem = new MenuItem
 			{
 				Header = "New Group",
 				InputGestureText = "新規作成"
 			};
-			menuItem4.Click += new RoutedEventHandler(this.createHashtagGroupItem_Click);
-			menuItem3.Items.Add(menuItem4);
-			foreach (AXSetting.HashtagGroupItem current in AXSetting.HashtagGroup.Values)
+			newGroupMenuItem.Click += new RoutedEventHandler(this.createHashtagGroupItem_Click);
+			addGroupMenuItem.Items.Add(newGroupMenuItem);
+			foreach (AXSetting.HashtagGroupItem hashtagGroupItem in AXSetting.HashtagGroup.Values)
 			{
 				// Group contents are keyed by the tag's GetHashCode. The lookup has to use the
 				// same key as the code that stores it.
-				if (!current.Hashtags.ContainsKey(hashTag.GetHashCode()))
+				if (!hashtagGroupItem.Hashtags.ContainsKey(hashTag.GetHashCode()))
 				{
-					MenuItem menuItem5 = new MenuItem
+					MenuItem groupMenuItem = new MenuItem
 					{
-						Header = current.Name.Value
+						Header = hashtagGroupItem.Name.Value
 					};
-					menuItem5.Tag = current;
-					menuItem5.Click += new RoutedEventHandler(this.hashtagGroupItem_Click);
-					menuItem3.Items.Add(menuItem5);
+					groupMenuItem.Tag = hashtagGroupItem;
+					groupMenuItem.Click += new RoutedEventHandler(this.hashtagGroupItem_Click);
+					addGroupMenuItem.Items.Add(groupMenuItem);
 				}
 			}
 			ContextMenu contextMenu = new ContextMenu();
@@ -1554,12 +1530,12 @@ namespace PeldeVia
 				IsHitTestVisible = false,
 				IsTabStop = false
 			});
-			contextMenu.Items.Add(menuItem);
-			contextMenu.Items.Add(menuItem2);
+			contextMenu.Items.Add(searchMenuItem);
+			contextMenu.Items.Add(tweetMenuItem);
 			// "Add Group" always has at least the "New Group" entry, so this check always passes.
-			if (menuItem3 != null && menuItem3.HasItems)
+			if (addGroupMenuItem != null && addGroupMenuItem.HasItems)
 			{
-				contextMenu.Items.Add(menuItem3);
+				contextMenu.Items.Add(addGroupMenuItem);
 			}
 			return contextMenu;
 		}
@@ -1567,17 +1543,17 @@ namespace PeldeVia
 		private void createHashtagGroupItem_Click(object sender, RoutedEventArgs e)
 		{
 			Window parent = TweetUtility.UI.GetParent<Window>(this);
-			AXDialog aXDialog = AXDialog.ShowDialog(parent, new CreateGroupPanel
+			AXDialog dialog = AXDialog.ShowDialog(parent, new CreateGroupPanel
 			{
 				Type = CreateGroupPanel.GroupType.Hashtag
 			});
-			if (aXDialog.Result)
+			if (dialog.Result)
 			{
 				MenuItem menuItem = (MenuItem)sender;
 				// The item sits inside the "Add Group" submenu, so the tag value is two parents
 				// up, on the ContextMenu.
 				string hashtag = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
-				AXSetting.HashtagGroupItem hashtagGroup = (AXSetting.HashtagGroupItem)((CreateGroupPanel)aXDialog.Panel).GroupItem;
+				AXSetting.HashtagGroupItem hashtagGroup = (AXSetting.HashtagGroupItem)((CreateGroupPanel)dialog.Panel).GroupItem;
 				TweetUtility.Group.AddHashtagItem(hashtag, hashtagGroup);
 				AXSetting.SaveFile();
 			}
@@ -1586,27 +1562,26 @@ namespace PeldeVia
 		private void tweetMenu_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string hashtag = (menuItem.Parent as ContextMenu).Tag as string;
 			// Items from "@Public" have no owning account, so account actions fall back to the
 			// default user ID.
 			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			TweetManager.Current.SetTweetMessage(accountId, "#" + text, 0L);
+			TweetManager.Current.SetTweetMessage(accountId, "#" + hashtag, 0L);
 		}
 
 		private void searchTimeline_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
-			PeldeViaWindow.CreateSearchList(null, "#" + text, AXSetting.ConditionType.Word);
+			string hashtag = (menuItem.Parent as ContextMenu).Tag as string;
+			PeldeViaWindow.CreateSearchList(null, "#" + hashtag, AXSetting.ConditionType.Word);
 		}
 
 		private void hashtagGroupItem_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
-			string text = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
+			string hashtag = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
 			AXSetting.HashtagGroupItem hashtagGroupItem = (AXSetting.HashtagGroupItem)menuItem.Tag;
-			bool flag = TweetUtility.Group.AddHashtagItem(text, hashtagGroupItem);
-			if (flag)
+			if (TweetUtility.Group.AddHashtagItem(hashtag, hashtagGroupItem))
 			{
 				AXSetting.SaveFile();
 			}
@@ -1615,9 +1590,9 @@ namespace PeldeVia
 		private void LblTweetName_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			Label label = sender as Label;
-			string text = this.statusItem.User.IdName;
-			label.ContextMenu = this.CreateUserContextMenu(text);
-			label.ContextMenu.Tag = text;
+			string userID = this.statusItem.User.IdName;
+			label.ContextMenu = this.CreateUserContextMenu(userID);
+			label.ContextMenu.Tag = userID;
 			label.ContextMenu.IsOpen = true;
 			e.Handled = true;
 		}
@@ -1625,83 +1600,82 @@ namespace PeldeVia
 		private void user_Click(object sender, RoutedEventArgs e)
 		{
 			Hyperlink hyperlink = sender as Hyperlink;
-			string text = hyperlink.Tag as string;
-			hyperlink.ContextMenu = this.CreateUserContextMenu(text);
-			hyperlink.ContextMenu.Tag = text;
+			string userID = hyperlink.Tag as string;
+			hyperlink.ContextMenu = this.CreateUserContextMenu(userID);
+			hyperlink.ContextMenu.Tag = userID;
 			hyperlink.ContextMenu.IsOpen = true;
 			e.Handled = true;
 		}
 
 		private ContextMenu CreateUserContextMenu(string userID)
 		{
-			MenuItem menuItem = new MenuItem
+			MenuItem profileMenuItem = new MenuItem
 			{
 				Header = "Show Profile",
 				InputGestureText = "プロフィール表示",
 				Icon = TweetUtility.UI.GetIcon("IcoProfile")
 			};
-			menuItem.Click += new RoutedEventHandler(this.showUserProfile_Click);
-			MenuItem menuItem2 = new MenuItem
+			profileMenuItem.Click += new RoutedEventHandler(this.showUserProfile_Click);
+			MenuItem timelineMenuItem = new MenuItem
 			{
 				Header = "Show Timeline",
 				InputGestureText = "タイムライン表示"
 			};
-			menuItem2.Click += new RoutedEventHandler(this.showTimeline_Click);
-			MenuItem menuItem3 = new MenuItem
+			timelineMenuItem.Click += new RoutedEventHandler(this.showTimeline_Click);
+			MenuItem followMenuItem = new MenuItem
 			{
 				Header = "Follow",
 				InputGestureText = "フォローする"
 			};
-			menuItem3.Click += new RoutedEventHandler(this.follow_Click);
-			MenuItem menuItem4 = new MenuItem
+			followMenuItem.Click += new RoutedEventHandler(this.follow_Click);
+			MenuItem unfollowMenuItem = new MenuItem
 			{
 				Header = "UnFollow",
 				InputGestureText = "フォロー解除する"
 			};
-			menuItem4.Click += new RoutedEventHandler(this.unfollow_Click);
-			MenuItem menuItem5 = new MenuItem
+			unfollowMenuItem.Click += new RoutedEventHandler(this.unfollow_Click);
+			MenuItem blockMenuItem = new MenuItem
 			{
 				Header = "Block User",
 				InputGestureText = "ブロックする"
 			};
-			menuItem5.Click += new RoutedEventHandler(this.block_Click);
-			MenuItem menuItem6 = new MenuItem
+			blockMenuItem.Click += new RoutedEventHandler(this.block_Click);
+			MenuItem unblockMenuItem = new MenuItem
 			{
 				Header = "Unblock User",
 				InputGestureText = "ブロック解除する"
 			};
-			menuItem6.Click += new RoutedEventHandler(this.unblock_Click);
-			MenuItem menuItem7 = new MenuItem
+			unblockMenuItem.Click += new RoutedEventHandler(this.unblock_Click);
+			MenuItem userHomeMenuItem = new MenuItem
 			{
 				Header = "OpenUserHome",
 				InputGestureText = "ホーム画面を開く",
 				Icon = TweetUtility.UI.GetIcon("IcoWeb")
 			};
-			menuItem7.Click += new RoutedEventHandler(this.showUserHome_Click);
-			MenuItem menuItem8 = null;
-			menuItem8 = new MenuItem
+			userHomeMenuItem.Click += new RoutedEventHandler(this.showUserHome_Click);
+			MenuItem addGroupMenuItem = new MenuItem
 			{
 				Header = "Add Group",
 				InputGestureText = "グループに追加"
 			};
-			MenuItem menuItem9 = new MenuItem
+			MenuItem newGroupMenuItem = new MenuItem
 			{
 				Header = "New Group",
 				InputGestureText = "新規作成"
 			};
-			menuItem9.Click += new RoutedEventHandler(this.createUserGroupItem_Click);
-			menuItem8.Items.Add(menuItem9);
-			foreach (AXSetting.UserGroupItem current in AXSetting.UserGroup.Values)
+			newGroupMenuItem.Click += new RoutedEventHandler(this.createUserGroupItem_Click);
+			addGroupMenuItem.Items.Add(newGroupMenuItem);
+			foreach (AXSetting.UserGroupItem userGroupItem in AXSetting.UserGroup.Values)
 			{
-				if (!current.Users.ContainsKey(userID))
+				if (!userGroupItem.Users.ContainsKey(userID))
 				{
-					MenuItem menuItem10 = new MenuItem
+					MenuItem groupMenuItem = new MenuItem
 					{
-						Header = current.Name.Value
+						Header = userGroupItem.Name.Value
 					};
-					menuItem10.Tag = current;
-					menuItem10.Click += new RoutedEventHandler(this.groupItem_Click);
-					menuItem8.Items.Add(menuItem10);
+					groupMenuItem.Tag = userGroupItem;
+					groupMenuItem.Click += new RoutedEventHandler(this.groupItem_Click);
+					addGroupMenuItem.Items.Add(groupMenuItem);
 				}
 			}
 			ContextMenu contextMenu = new ContextMenu();
@@ -1711,16 +1685,16 @@ namespace PeldeVia
 				IsHitTestVisible = false,
 				IsTabStop = false
 			});
-			contextMenu.Items.Add(menuItem);
-			contextMenu.Items.Add(menuItem2);
-			contextMenu.Items.Add(menuItem3);
-			contextMenu.Items.Add(menuItem4);
-			contextMenu.Items.Add(menuItem5);
-			contextMenu.Items.Add(menuItem6);
-			contextMenu.Items.Add(menuItem7);
-			if (menuItem8 != null && menuItem8.Items.Count > 0)
+			contextMenu.Items.Add(profileMenuItem);
+			contextMenu.Items.Add(timelineMenuItem);
+			contextMenu.Items.Add(followMenuItem);
+			contextMenu.Items.Add(unfollowMenuItem);
+			contextMenu.Items.Add(blockMenuItem);
+			contextMenu.Items.Add(unblockMenuItem);
+			contextMenu.Items.Add(userHomeMenuItem);
+			if (addGroupMenuItem != null && addGroupMenuItem.Items.Count > 0)
 			{
-				contextMenu.Items.Add(menuItem8);
+				contextMenu.Items.Add(addGroupMenuItem);
 			}
 			return contextMenu;
 		}
@@ -1728,15 +1702,15 @@ namespace PeldeVia
 		private void createUserGroupItem_Click(object sender, RoutedEventArgs e)
 		{
 			Window parent = TweetUtility.UI.GetParent<Window>(this);
-			AXDialog aXDialog = AXDialog.ShowDialog(parent, new CreateGroupPanel
+			AXDialog dialog = AXDialog.ShowDialog(parent, new CreateGroupPanel
 			{
 				Type = CreateGroupPanel.GroupType.User
 			});
-			if (aXDialog.Result)
+			if (dialog.Result)
 			{
 				MenuItem menuItem = (MenuItem)sender;
 				string userId = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
-				AXSetting.UserGroupItem userGroup = (AXSetting.UserGroupItem)((CreateGroupPanel)aXDialog.Panel).GroupItem;
+				AXSetting.UserGroupItem userGroup = (AXSetting.UserGroupItem)((CreateGroupPanel)dialog.Panel).GroupItem;
 				TweetUtility.Group.AddGroupUser(userId, this.statusItem, userGroup);
 				AXSetting.SaveFile();
 			}
@@ -1745,11 +1719,9 @@ namespace PeldeVia
 		private void groupItem_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
-			string text = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
-			bool flag = false;
+			string userID = ((menuItem.Parent as MenuItem).Parent as ContextMenu).Tag as string;
 			AXSetting.UserGroupItem userGroupItem = (AXSetting.UserGroupItem)menuItem.Tag;
-			flag = TweetUtility.Group.AddGroupUser(text, this.statusItem, userGroupItem);
-			if (flag)
+			if (TweetUtility.Group.AddGroupUser(userID, this.statusItem, userGroupItem))
 			{
 				AXSetting.SaveFile();
 			}
@@ -1758,77 +1730,77 @@ namespace PeldeVia
 		private void showUserProfile_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
-			string text2 = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
+			string accountID = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
 			// Clicking the item's own author passes the user object that is already loaded. Other
 			// users are loaded by ID.
-			if (text == this.statusItem.User.IdName)
+			if (userID == this.statusItem.User.IdName)
 			{
 				Window parent = TweetUtility.UI.GetParent<Window>(this);
 				AXDialog.ShowDialog(parent, new ProfilePanel
 				{
 					UserItem = this.statusItem.User,
-					AccountID = text2,
-					UserID = text
+					AccountID = accountID,
+					UserID = userID
 				});
 				return;
 			}
 			Window parent2 = TweetUtility.UI.GetParent<Window>(this);
 			AXDialog.ShowDialog(parent2, new ProfilePanel
 			{
-				AccountID = text2,
-				UserID = text
+				AccountID = accountID,
+				UserID = userID
 			});
 		}
 
 		private void showUserHome_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string str = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			bool isSecure = AXSetting.Tweet.UseSSL.Value;
 			// The scheme depends on the SSL setting. The result is the user's home page URL with
 			// the ID added.
-			Process.Start(TweetUtility.HTTP.GetScheme(isSecure) + "twitter.com/#!/" + str);
+			Process.Start(TweetUtility.HTTP.GetScheme(isSecure) + "twitter.com/#!/" + userID);
 		}
 
 		private void unfollow_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			TweetManager.Current.UnFollowUser(accountId, text, null);
+			TweetManager.Current.UnFollowUser(accountId, userID, null);
 		}
 
 		private void follow_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			TweetManager.Current.FollowUser(accountId, text, null);
+			TweetManager.Current.FollowUser(accountId, userID, null);
 		}
 
 		private void unblock_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			TweetManager.Current.UnBlockUser(accountId, text, null);
+			TweetManager.Current.UnBlockUser(accountId, userID, null);
 		}
 
 		private void block_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			string accountId = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			TweetManager.Current.BlockUser(accountId, text, null);
+			TweetManager.Current.BlockUser(accountId, userID, null);
 		}
 
 		private void showTimeline_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem menuItem = sender as MenuItem;
-			string text = (menuItem.Parent as ContextMenu).Tag as string;
+			string userID = (menuItem.Parent as ContextMenu).Tag as string;
 			string accountID = (this.statusItem.ExAccount == "@Public") ? AXSetting.General.DefaultUserID.Value : this.statusItem.ExAccount;
-			PeldeViaWindow.CreateUserList(text, accountID);
+			PeldeViaWindow.CreateUserList(userID, accountID);
 		}
 
 		private void ImgThumbnail_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1843,33 +1815,33 @@ namespace PeldeVia
 
 		private ContextMenu CreateThumbnailContextMenu()
 		{
-			MenuItem menuItem = new MenuItem
+			MenuItem showMenuItem = new MenuItem
 			{
 				Header = "Show Picture",
 				InputGestureText = "画像表示",
 				Icon = TweetUtility.UI.GetIcon("IcoPicture")
 			};
-			menuItem.Click += new RoutedEventHandler(this.showImage_Click);
-			MenuItem menuItem2 = new MenuItem
+			showMenuItem.Click += new RoutedEventHandler(this.showImage_Click);
+			MenuItem saveMenuItem = new MenuItem
 			{
 				Header = "Save As",
 				InputGestureText = "画像を保存",
 				Icon = TweetUtility.UI.GetIcon("IcoSave")
 			};
-			menuItem2.Click += new RoutedEventHandler(this.saveImage_Click);
-			MenuItem menuItem3 = new MenuItem
+			saveMenuItem.Click += new RoutedEventHandler(this.saveImage_Click);
+			MenuItem openURLMenuItem = new MenuItem
 			{
 				Header = "Open URL",
 				InputGestureText = "URLを開く",
 				Icon = TweetUtility.UI.GetIcon("IcoWeb")
 			};
-			menuItem3.Click += new RoutedEventHandler(this.openURL_Click);
-			MenuItem menuItem4 = new MenuItem
+			openURLMenuItem.Click += new RoutedEventHandler(this.openURL_Click);
+			MenuItem copyURLMenuItem = new MenuItem
 			{
 				Header = "Copy URL",
 				InputGestureText = "URLをコピー"
 			};
-			menuItem4.Click += new RoutedEventHandler(this.copyURL_Click);
+			copyURLMenuItem.Click += new RoutedEventHandler(this.copyURL_Click);
 			return new ContextMenu
 			{
 				Items = 
@@ -1880,10 +1852,10 @@ namespace PeldeVia
 						IsHitTestVisible = false,
 						IsTabStop = false
 					},
-					menuItem,
-					menuItem2,
-					menuItem3,
-					menuItem4
+					showMenuItem,
+					saveMenuItem,
+					openURLMenuItem,
+					copyURLMenuItem
 				}
 			};
 		}
@@ -1920,14 +1892,14 @@ namespace PeldeVia
 		private string GetImageFileName(ThumbnailInfo info)
 		{
 			Uri uri = info.ThumbnailUrl.Current;
-			string text = System.IO.Path.GetFileName(uri.AbsolutePath);
+			string fileName = System.IO.Path.GetFileName(uri.AbsolutePath);
 			if (string.IsNullOrEmpty(System.IO.Path.GetExtension(uri.AbsolutePath)))
 			{
 				string httpLocation = TweetUtility.HTTP.GetHttpLocation(uri);
-				Uri uri2 = new Uri(httpLocation);
-				if (!string.IsNullOrEmpty(System.IO.Path.GetExtension(uri2.AbsolutePath)))
+				Uri locationUri = new Uri(httpLocation);
+				if (!string.IsNullOrEmpty(System.IO.Path.GetExtension(locationUri.AbsolutePath)))
 				{
-					text = System.IO.Path.GetFileName(uri2.AbsolutePath);
+					fileName = System.IO.Path.GetFileName(locationUri.AbsolutePath);
 				}
 				else
 				{
@@ -1935,32 +1907,32 @@ namespace PeldeVia
 					using (MemoryStream memoryStream = new MemoryStream(info.ThumbnailSource.GetBuffer()))
 					{
 						BitmapDecoder bitmapDecoder = BitmapDecoder.Create(memoryStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-						string text2 = bitmapDecoder.CodecInfo.FileExtensions.ToLower();
-						if (text2.Contains(".jpg"))
+						string extension = bitmapDecoder.CodecInfo.FileExtensions.ToLower();
+						if (extension.Contains(".jpg"))
 						{
-							text2 = ".jpg";
+							extension = ".jpg";
 						}
 						else
 						{
-							if (text2.Contains(".png"))
+							if (extension.Contains(".png"))
 							{
-								text2 = ".png";
+								extension = ".png";
 							}
 							else
 							{
-								if (text2.Contains(".tif"))
+								if (extension.Contains(".tif"))
 								{
-									text2 = ".tif";
+									extension = ".tif";
 								}
 								else
 								{
-									if (text2.Contains(".gif"))
+									if (extension.Contains(".gif"))
 									{
-										text2 = ".gif";
+										extension = ".gif";
 									}
 									else
 									{
-										text2 = text2.Split(new char[]
+										extension = extension.Split(new char[]
 										{
 											','
 										})[0];
@@ -1968,11 +1940,11 @@ namespace PeldeVia
 								}
 							}
 						}
-						text += text2;
+						fileName += extension;
 					}
 				}
 			}
-			return text;
+			return fileName;
 		}
 
 		private void openURL_Click(object sender, RoutedEventArgs e)
@@ -2067,17 +2039,17 @@ namespace PeldeVia
 				{
 					this.expandWidthAnimation = new MoveAnimation<double>(this, FrameworkElement.WidthProperty);
 				}
-				double newWidth = 320.0;
+				double newWidth = NORMAL_WIDTH;
 				switch (AXSetting.Style.TweetItemWidth.Value)
 				{
 				case AXSetting.ItemWidth.Default:
-					newWidth = 320.0;
+					newWidth = NORMAL_WIDTH;
 					break;
 				case AXSetting.ItemWidth.Narrow:
-					newWidth = 220.0;
+					newWidth = NARROW_WIDTH;
 					break;
 				case AXSetting.ItemWidth.Wide:
-					newWidth = 420.0;
+					newWidth = WIDE_WIDTH;
 					break;
 				}
 				Size profileImageSize = TweetItem.GetProfileImageSize();
@@ -2142,47 +2114,47 @@ namespace PeldeVia
 			case AXSetting.ShowThumbnail.InlineLarge:
 				if (this.isShowThumbnail)
 				{
-					Grid grid2 = this.GrdItemBack.Children.OfType<Grid>().FirstOrDefault((Grid g) => g.Name == "GrdThumbnail");
-					if (grid2 != null)
+					Grid grid = this.GrdItemBack.Children.OfType<Grid>().FirstOrDefault((Grid g) => g.Name == "GrdThumbnail");
+					if (grid != null)
 					{
-						Image image2 = grid2.Children.OfType<Image>().FirstOrDefault((Image i) => i.Name == "ImgThumbnail");
-						if (image2 != null)
+						Image oldImage = grid.Children.OfType<Image>().FirstOrDefault((Image i) => i.Name == "ImgThumbnail");
+						if (oldImage != null)
 						{
-							Image image3 = new Image();
-							image3.Name = "ImgThumbnail";
-							image3.ToolTip = image2.ToolTip;
-							ToolTipService.SetShowDuration(image3, 200000);
-							image3.Source = image2.Source;
-							image3.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
-							image3.MouseLeftButtonUp += this.ImgThumbnail_MouseLeftButtonUp;
-							image3.Cursor = Cursors.Hand;
-							image3.VerticalAlignment = VerticalAlignment.Center;
-							image3.HorizontalAlignment = HorizontalAlignment.Right;
-							double num = 64.0;
-							double num2 = 64.0;
+							Image newImage = new Image();
+							newImage.Name = "ImgThumbnail";
+							newImage.ToolTip = oldImage.ToolTip;
+							ToolTipService.SetShowDuration(newImage, 200000);
+							newImage.Source = oldImage.Source;
+							newImage.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
+							newImage.MouseLeftButtonUp += this.ImgThumbnail_MouseLeftButtonUp;
+							newImage.Cursor = Cursors.Hand;
+							newImage.VerticalAlignment = VerticalAlignment.Center;
+							newImage.HorizontalAlignment = HorizontalAlignment.Right;
+							double maxWidth = THUMBNAIL_SIZE_S;
+							double maxHeight = THUMBNAIL_SIZE_S;
 							if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.Inline)
 							{
-								num = 64.0;
-								num2 = ((base.MaxHeight == double.PositiveInfinity) ? 64.0 : base.MaxHeight);
+								maxWidth = THUMBNAIL_SIZE_S;
+								maxHeight = ((base.MaxHeight == double.PositiveInfinity) ? THUMBNAIL_SIZE_S : base.MaxHeight);
 							}
 							else
 							{
 								if (AXSetting.Style.TweetItemThumbnail.Value == AXSetting.ShowThumbnail.InlineLarge)
 								{
-									num = 96.0;
-									num2 = ((base.MaxHeight == double.PositiveInfinity) ? 96.0 : base.MaxHeight);
+									maxWidth = THUMBNAIL_SIZE_L;
+									maxHeight = ((base.MaxHeight == double.PositiveInfinity) ? THUMBNAIL_SIZE_L : base.MaxHeight);
 								}
 							}
-							Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(image3.Source.Width, image3.Source.Height), new Size(num, num2), null);
-							image3.MaxWidth = scaleSize.Width;
-							image3.MaxHeight = scaleSize.Height;
-							Grid.SetColumn(image3, 1);
-							Grid.SetRowSpan(image3, 2);
-							this.GrdItemBack.Children.Remove(grid2);
-							this.GrdItemBack.Children.Add(image3);
-							this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(scaleSize.Width + image3.Margin.Left + image3.Margin.Right);
+							Size scaleSize = TweetUtility.Images.GetScaleSize(new Size(newImage.Source.Width, newImage.Source.Height), new Size(maxWidth, maxHeight), null);
+							newImage.MaxWidth = scaleSize.Width;
+							newImage.MaxHeight = scaleSize.Height;
+							Grid.SetColumn(newImage, 1);
+							Grid.SetRowSpan(newImage, 2);
+							this.GrdItemBack.Children.Remove(grid);
+							this.GrdItemBack.Children.Add(newImage);
+							this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(scaleSize.Width + newImage.Margin.Left + newImage.Margin.Right);
 							this.thumbnailInfo[0].ThumbnailImage.MouseLeftButtonUp -= this.ImgThumbnail_MouseLeftButtonUp;
-							this.thumbnailInfo[0].ThumbnailImage = image3;
+							this.thumbnailInfo[0].ThumbnailImage = newImage;
 							this.isShowThumbnail = true;
 							return;
 						}
@@ -2200,37 +2172,37 @@ namespace PeldeVia
 			case AXSetting.ShowThumbnail.Background:
 				if (this.isShowThumbnail)
 				{
-					Image image4 = this.GrdItemBack.Children.OfType<Image>().FirstOrDefault((Image i) => i.Name == "ImgThumbnail");
-					if (image4 != null)
+					Image oldImage = this.GrdItemBack.Children.OfType<Image>().FirstOrDefault((Image i) => i.Name == "ImgThumbnail");
+					if (oldImage != null)
 					{
-						Image image5 = new Image();
-						image5.Name = "ImgThumbnail";
-						image5.ToolTip = image4.ToolTip;
-						ToolTipService.SetShowDuration(image5, 200000);
-						image5.Source = image4.Source;
-						image5.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
-						image5.MouseLeftButtonUp += this.ImgThumbnail_MouseLeftButtonUp;
-						image5.Cursor = Cursors.Hand;
-						Grid grid3 = new Grid();
-						grid3.Name = "GrdThumbnail";
-						grid3.HorizontalAlignment = HorizontalAlignment.Right;
-						grid3.MaxWidth = 120.0;
-						Grid.SetColumnSpan(grid3, 2);
-						Grid.SetRowSpan(grid3, 2);
+						Image newImage = new Image();
+						newImage.Name = "ImgThumbnail";
+						newImage.ToolTip = oldImage.ToolTip;
+						ToolTipService.SetShowDuration(newImage, 200000);
+						newImage.Source = oldImage.Source;
+						newImage.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
+						newImage.MouseLeftButtonUp += this.ImgThumbnail_MouseLeftButtonUp;
+						newImage.Cursor = Cursors.Hand;
+						Grid grid = new Grid();
+						grid.Name = "GrdThumbnail";
+						grid.HorizontalAlignment = HorizontalAlignment.Right;
+						grid.MaxWidth = 120.0;
+						Grid.SetColumnSpan(grid, 2);
+						Grid.SetRowSpan(grid, 2);
 						Border border = new Border
 						{
 							Background = new SolidColorBrush(Color.FromArgb(80, 0, 0, 0))
 						};
 						border.Margin = new Thickness(2.0, 4.0, 4.0, 4.0);
 						border.IsHitTestVisible = false;
-						grid3.Children.Add(image5);
-						grid3.Children.Add(border);
-						Panel.SetZIndex(grid3, 0);
-						this.GrdItemBack.Children.Remove(image4);
-						this.GrdItemBack.Children.Add(grid3);
+						grid.Children.Add(newImage);
+						grid.Children.Add(border);
+						Panel.SetZIndex(grid, 0);
+						this.GrdItemBack.Children.Remove(oldImage);
+						this.GrdItemBack.Children.Add(grid);
 						this.GrdItemBack.ColumnDefinitions[1].Width = new GridLength(0.0);
 						this.thumbnailInfo[0].ThumbnailImage.MouseLeftButtonUp -= this.ImgThumbnail_MouseLeftButtonUp;
-						this.thumbnailInfo[0].ThumbnailImage = image5;
+						this.thumbnailInfo[0].ThumbnailImage = newImage;
 						this.isShowThumbnail = true;
 						return;
 					}
@@ -2267,9 +2239,9 @@ namespace PeldeVia
 			}
 			// The group colour is refreshed when this user was just added to the group, or when
 			// the group's colour changed. Other changes are ignored.
-			foreach (SettingList<string, AXSetting.GroupUserInfo>.Changes current in userGroupItem.Users.ChangeList)
+			foreach (SettingList<string, AXSetting.GroupUserInfo>.Changes change in userGroupItem.Users.ChangeList)
 			{
-				if (current.Change == Change.Add && current.Key == userID)
+				if (change.Change == Change.Add && change.Key == userID)
 				{
 					this.SetGroupColor();
 					return;
@@ -2283,14 +2255,14 @@ namespace PeldeVia
 
 		private void UserList_Changed(object sender, SettingChangedEventArgs e)
 		{
-			string text = this.statusItem.User.IdName;
+			string userID = this.statusItem.User.IdName;
 			// If the user was removed from the list, the user label is cleared.
-			if (!AXSetting.UserList.ContainsKey(text))
+			if (!AXSetting.UserList.ContainsKey(userID))
 			{
 				this.SetUserColorLabel(AXSetting.AccountColor.None);
 				return;
 			}
-			AXSetting.UserInfo userInfo = AXSetting.UserList[text];
+			AXSetting.UserInfo userInfo = AXSetting.UserList[userID];
 			if (userInfo.Color.IsChanged)
 			{
 				this.SetUserColorLabel(userInfo.Color.Value);

@@ -72,10 +72,10 @@ namespace PeldeVia.Setting
         /// </summary>
         private static void UserList_Changed(object sender, SettingChangedEventArgs e)
         {
-            int num = 0;
+            int orderNo = 0;
             foreach (AXSetting.UserInfo current in UserList.Values.OrderBy(u => u.UserID.Value))
             {
-                current.OrderNo = num++;
+                current.OrderNo = orderNo++;
             }
         }
 
@@ -502,32 +502,32 @@ namespace PeldeVia.Setting
                     Name = "TimelineItems",
                     GetKey = u => u.TimelineType.Value
                 };
-                AXSetting.TimelineItem timelineItem = new AXSetting.TimelineItem();
-                timelineItem.TimelineType.Value = TimelineType.Home;
+                AXSetting.TimelineItem homeItem = new AXSetting.TimelineItem();
+                homeItem.TimelineType.Value = TimelineType.Home;
                 // Intervals appear to be in seconds. Home is 120, which is two minutes.
-                timelineItem.Interval.Value = 120;
-                this.TimelineItems.Add(TimelineType.Home, timelineItem);
-                AXSetting.TimelineItem timelineItem2 = new AXSetting.TimelineItem();
-                timelineItem2.TimelineType.Value = TimelineType.User;
-                timelineItem2.Interval.Value = 300;
-                this.TimelineItems.Add(TimelineType.User, timelineItem2);
-                AXSetting.TimelineItem timelineItem3 = new AXSetting.TimelineItem();
-                timelineItem3.TimelineType.Value = TimelineType.Direct;
-                timelineItem3.Interval.Value = 300;
-                this.TimelineItems.Add(TimelineType.Direct, timelineItem3);
-                AXSetting.TimelineItem timelineItem4 = new AXSetting.TimelineItem();
-                timelineItem4.TimelineType.Value = TimelineType.Favorite;
+                homeItem.Interval.Value = 120;
+                this.TimelineItems.Add(TimelineType.Home, homeItem);
+                AXSetting.TimelineItem userItem = new AXSetting.TimelineItem();
+                userItem.TimelineType.Value = TimelineType.User;
+                userItem.Interval.Value = 300;
+                this.TimelineItems.Add(TimelineType.User, userItem);
+                AXSetting.TimelineItem directItem = new AXSetting.TimelineItem();
+                directItem.TimelineType.Value = TimelineType.Direct;
+                directItem.Interval.Value = 300;
+                this.TimelineItems.Add(TimelineType.Direct, directItem);
+                AXSetting.TimelineItem favoriteItem = new AXSetting.TimelineItem();
+                favoriteItem.TimelineType.Value = TimelineType.Favorite;
                 // Favorites refresh least often, at 3600, which is one hour.
-                timelineItem4.Interval.Value = 3600;
-                this.TimelineItems.Add(TimelineType.Favorite, timelineItem4);
-                AXSetting.TimelineItem timelineItem5 = new AXSetting.TimelineItem();
-                timelineItem5.TimelineType.Value = TimelineType.Mentions;
-                timelineItem5.Interval.Value = 180;
-                this.TimelineItems.Add(TimelineType.Mentions, timelineItem5);
-                AXSetting.TimelineItem timelineItem6 = new AXSetting.TimelineItem();
-                timelineItem6.TimelineType.Value = TimelineType.Search;
-                timelineItem6.Interval.Value = 120;
-                this.TimelineItems.Add(TimelineType.Search, timelineItem6);
+                favoriteItem.Interval.Value = 3600;
+                this.TimelineItems.Add(TimelineType.Favorite, favoriteItem);
+                AXSetting.TimelineItem mentionsItem = new AXSetting.TimelineItem();
+                mentionsItem.TimelineType.Value = TimelineType.Mentions;
+                mentionsItem.Interval.Value = 180;
+                this.TimelineItems.Add(TimelineType.Mentions, mentionsItem);
+                AXSetting.TimelineItem searchItem = new AXSetting.TimelineItem();
+                searchItem.TimelineType.Value = TimelineType.Search;
+                searchItem.Interval.Value = 120;
+                this.TimelineItems.Add(TimelineType.Search, searchItem);
             }
 
             public SettingItem<bool> IsControlAddAnimation

@@ -261,10 +261,10 @@ namespace PeldeVia.UI
                 this.targetVerticalOffset = ExtentHeight;
 
             // The hit point lies at the offset's height; if no child is found, nothing scrolls.
-            var ui2 = GetParent(c.InputHitTest(new Point(0, this.targetVerticalOffset)) as FrameworkElement, c);
-            if (ui2 != null)
+            var targetChild = GetParent(c.InputHitTest(new Point(0, this.targetVerticalOffset)) as FrameworkElement, c);
+            if (targetChild != null)
             {
-                var p = c.TransformToVisual(ui2).Transform(new Point(0, 0));
+                var p = c.TransformToVisual(targetChild).Transform(new Point(0, 0));
                 // The child's position relative to the panel, negated, is its offset from the
                 // panel top.
                 this.targetVerticalOffset = -p.Y;
@@ -396,40 +396,40 @@ namespace PeldeVia.UI
             {
                 case PeldeVia.UI.HorizontalContentAlignment.Left:
                     ui = GetParent(c.InputHitTest(new Point(0, 0)) as FrameworkElement, c);
-                    this.targethorizontalOffset = offset + ui.ActualWidth / 2;
+                    this.targetHorizontalOffset = offset + ui.ActualWidth / 2;
                     break;
                 case PeldeVia.UI.HorizontalContentAlignment.Center:
-                    this.targethorizontalOffset = offset + this.ViewportWidth / 2;
+                    this.targetHorizontalOffset = offset + this.ViewportWidth / 2;
                     break;
             }
-            if (this.targethorizontalOffset < 0)
-                this.targethorizontalOffset = 0;
-            if (this.targethorizontalOffset > this.ExtentWidth)
-                this.targethorizontalOffset = ExtentWidth;
+            if (this.targetHorizontalOffset < 0)
+                this.targetHorizontalOffset = 0;
+            if (this.targetHorizontalOffset > this.ExtentWidth)
+                this.targetHorizontalOffset = ExtentWidth;
 
-            var ui2 = GetParent(c.InputHitTest(new Point(this.targethorizontalOffset, 0)) as FrameworkElement, c);
-            if (ui2 != null)
+            var targetChild = GetParent(c.InputHitTest(new Point(this.targetHorizontalOffset, 0)) as FrameworkElement, c);
+            if (targetChild != null)
             {
-                var p = c.TransformToVisual(ui2).Transform(new Point(0, 0));
+                var p = c.TransformToVisual(targetChild).Transform(new Point(0, 0));
 
-                this.targethorizontalOffset = -p.X;
-                AnimateScrollToHorizontalOffset(this.targethorizontalOffset);
+                this.targetHorizontalOffset = -p.X;
+                AnimateScrollToHorizontalOffset(this.targetHorizontalOffset);
             }
         }
 
-        double targethorizontalOffset;
+        double targetHorizontalOffset;
         public void AnimateScrollToHorizontalOffset(double offset)
         {
-            this.targethorizontalOffset = offset;
-            if (this.targethorizontalOffset < 0)
-                this.targethorizontalOffset = 0;
-            if (this.targethorizontalOffset > this.ExtentWidth)
-                this.targethorizontalOffset = ExtentWidth;
-            double dif = this.targethorizontalOffset - this.HorizontalOffset;
+            this.targetHorizontalOffset = offset;
+            if (this.targetHorizontalOffset < 0)
+                this.targetHorizontalOffset = 0;
+            if (this.targetHorizontalOffset > this.ExtentWidth)
+                this.targetHorizontalOffset = ExtentWidth;
+            double dif = this.targetHorizontalOffset - this.HorizontalOffset;
             if (Math.Abs(dif) > 20)
             {
                 this._horizontalScrollIn.Value = this.HorizontalOffset;
-                this._horizontalScrollOut.Value = this.targethorizontalOffset;
+                this._horizontalScrollOut.Value = this.targetHorizontalOffset;
                 this._horizontalScrollStoryboard.Begin();
             }
             else
