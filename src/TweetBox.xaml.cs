@@ -639,7 +639,7 @@ namespace PeldeVia
         {
             // Name and Value both hold the user ID, so the selected value and the displayed text
             // are the same ID.
-            this.CmbAccount.ItemsSource = AXSetting.Accounts.Values.Select(x => new BH<string, string>(x.UserID.Value, x.UserID.Value));
+            this.CmbAccount.ItemsSource = AXSetting.Accounts.Values.Select(x => new NameValuePair<string, string>(x.UserID.Value, x.UserID.Value));
             this.CmbAccount.SelectedValuePath = "Name";
             this.CmbAccount.DisplayMemberPath = "Value";
             if (DesignerProperties.GetIsInDesignMode(this) == false)

@@ -435,12 +435,12 @@ namespace PeldeVia.Timeline
                             item.TweetMessage = HTTP.HtmlDecode(entry.Element(aw + "title").Value);
                             TweetUserItem userItem = new TweetUserItem();
                             userItem.ImageURL = entry.Elements(aw + "link").First((e) => e.Attribute("type").Value == "image/png").Attribute("href").Value;
-                            var str = entry.Element(aw + "author").Element(aw + "name").Value;
+                            var authorName = entry.Element(aw + "author").Element(aw + "name").Value;
                             // The author name is read as the ID name, a space, then the display
                             // name in parentheses; two characters are skipped for the space and
                             // opening bracket and one more for the closing bracket.
-                            userItem.IdName = str.Split(' ')[0].Trim();
-                            userItem.UserName = (str.Length > userItem.IdName.Length ? str.Substring(userItem.IdName.Length + 2, str.Length - userItem.IdName.Length - 3) : string.Empty);
+                            userItem.IdName = authorName.Split(' ')[0].Trim();
+                            userItem.UserName = (authorName.Length > userItem.IdName.Length ? authorName.Substring(userItem.IdName.Length + 2, authorName.Length - userItem.IdName.Length - 3) : string.Empty);
                             item.User = userItem;
                             itemList.Add(item);
                         }

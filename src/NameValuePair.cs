@@ -3,9 +3,9 @@ namespace PeldeVia
     /// <summary>
     /// 名前と値の組（ComboBoxの項目など）
     /// </summary>
-    public class BH<TName, TValue>
+    public class NameValuePair<TName, TValue>
     {
-        public BH(TName name, TValue value)
+        public NameValuePair(TName name, TValue value)
         {
             this.Name = name;
             this.Value = value;
