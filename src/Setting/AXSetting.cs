@@ -504,7 +504,7 @@ namespace PeldeVia.Setting
                 };
                 AXSetting.TimelineItem homeItem = new AXSetting.TimelineItem();
                 homeItem.TimelineType.Value = TimelineType.Home;
-                // Intervals appear to be in seconds. Home is 120, which is two minutes.
+                // Intervals are in seconds. Home is 120, which is two minutes.
                 homeItem.Interval.Value = 120;
                 this.TimelineItems.Add(TimelineType.Home, homeItem);
                 AXSetting.TimelineItem userItem = new AXSetting.TimelineItem();

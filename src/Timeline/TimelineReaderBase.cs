@@ -42,14 +42,14 @@ namespace PeldeVia.Timeline
             {
                 // The field is held in 100-nanosecond ticks; dividing by 10,000,000 gives whole
                 // seconds, e.g. 600,000,000 ticks reads as 60.
-                return (int)(accessInterval / 10000000L);
+                return (int)(accessInterval / TimeSpan.TicksPerSecond);
             }
             set
             {
                 // Values below 30 are raised to 30, so the interval is never shorter than 30
                 // seconds. Stored in ticks: 30 s becomes 300,000,000 ticks.
                 int retValue = value < 30 ? 30 : value;
-                accessInterval = retValue * 10000000L;
+                accessInterval = retValue * TimeSpan.TicksPerSecond;
             }
         }
         /// <summary>
